@@ -1,9 +1,14 @@
 using System;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
 using SongTextBook.Contracts;
+using SongTextBook.DataStore;
+using SongTextBook.Services;
+using SongTextBook.Services.Data;
+using SongTextBook.Services.DropBoxStoreDataServices;
 using SongTextBook.Views;
 using Syncfusion.Licensing;
 using Xamarin.Forms;
@@ -60,6 +65,49 @@ namespace SongTextBook
                 throw;
             }
 
+        }
+
+        /// <summary>
+        /// Every page under its class name for navigation, and the shared services, one instance
+        /// each. The platform services come from the platform's initializer.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<HomeView>();
+            containerRegistry.RegisterForNavigation<NewSongView>();
+            containerRegistry.RegisterForNavigation<SongEditView>();
+            containerRegistry.RegisterForNavigation<ManageSongsView>();
+            containerRegistry.RegisterForNavigation<SongToBooksView>();
+            containerRegistry.RegisterForNavigation<SetsView>();
+            containerRegistry.RegisterForNavigation<SetDetailView>();
+            containerRegistry.RegisterForNavigation<BooksView>();
+            containerRegistry.RegisterForNavigation<BookDetailView>();
+            containerRegistry.RegisterForNavigation<ImportView>();
+            containerRegistry.RegisterForNavigation<LocalImportView>();
+            containerRegistry.RegisterForNavigation<ImportDropBoxView>();
+            containerRegistry.RegisterForNavigation<ImportOneDriveView>();
+            containerRegistry.RegisterForNavigation<ExportView>();
+            containerRegistry.RegisterForNavigation<LocalExportView>();
+            containerRegistry.RegisterForNavigation<ExportDropBoxView>();
+            containerRegistry.RegisterForNavigation<WebAuthenticationView>();
+            containerRegistry.RegisterForNavigation<SettingsView>();
+            containerRegistry.RegisterForNavigation<AboutView>();
+            containerRegistry.RegisterForNavigation<LicensesView>();
+            containerRegistry.RegisterForNavigation<BuyFullversionView>();
+
+            containerRegistry.RegisterInstance(UserDialogs.Instance);
+            containerRegistry.RegisterSingleton<ILocalizationService, LocalizationService>();
+            containerRegistry.RegisterSingleton<IAppSettingsService, AppSettingsService>();
+            containerRegistry.RegisterSingleton<IConnectionProvider, ConnectionProvider>();
+            containerRegistry.RegisterSingleton<ISongDataStore, SongDataStoreService>();
+            containerRegistry.RegisterSingleton<ISongsSetDataStore, SongsSetDataStoreService>();
+            containerRegistry.RegisterSingleton<IBookDataStore, BookDataStore>();
+            containerRegistry.RegisterSingleton<IUserSettingsDataStore, UserSettingsDataStoreService>();
+            containerRegistry.RegisterSingleton<IImportService, ImportService>();
+            containerRegistry.RegisterSingleton<IExportService, ExportService>();
+            containerRegistry.RegisterSingleton<IDropBoxService, DropBoxService>();
+            containerRegistry.RegisterSingleton<IMicrosoftService, MicrosoftService>();
         }
 
         /// <summary>

@@ -11,6 +11,11 @@ namespace SongTextBook.Contracts
     {
         bool Logged();
 
+        /// <summary>
+        /// Token from the sign-in page; Login uses it.
+        /// </summary>
+        string AccessToken { get; set; }
+
         Task Login();
         /// <summary>
         /// Overload without a folder, alongside ListFiles(string folder).

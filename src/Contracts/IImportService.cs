@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using SongTextBook.ViewModel;
 using SongTextBook.Model;
 
 namespace SongTextBook.Contracts

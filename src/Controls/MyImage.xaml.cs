@@ -10,7 +10,7 @@ namespace SongTextBook.Controls
         /// img and txtLabel are built in the constructor, not in XAML. The static property
         /// callbacks dereference them, so they must exist before any bindable property is assigned.
         /// </summary>
-        Image img;
+        protected Image img;
         Label txtLabel;
         TapGestureRecognizer _tapGestureRecognizer;
         #endregion
@@ -95,9 +95,11 @@ namespace SongTextBook.Controls
                                                                             // stays vertically centred in whichever container
                                                                             // holds it.
                                                                             mc.img.VerticalOptions = LayoutOptions.Center;
+                                                                            mc.ImgContainer.Orientation = (ShowImageAlign)newValue == ShowImageAlign.Top ? StackOrientation.Vertical : StackOrientation.Horizontal;
                                                                             switch ((ShowImageAlign)newValue)
                                                                             {
                                                                                 case ShowImageAlign.Left:
+                                                                                case ShowImageAlign.Top:
                                                                                     // Only one container ever holds the image, and the
                                                                                     // other is emptied. RightImgContainer uses
                                                                                     // EndAndExpand, so Right places the image at the far
@@ -243,7 +245,8 @@ namespace SongTextBook.Controls
         public enum ShowImageAlign 
         {
             Left,
-            Right
+            Right,
+            Top
         }
 
         public enum TextCtrlAlign
@@ -343,7 +346,7 @@ namespace SongTextBook.Controls
                  VerticalOptions = LayoutOptions.Center,
                  VerticalTextAlignment = TextAlignment.Center,
                  LineBreakMode = LineBreakMode.TailTruncation,
-                 TextColor = Style.AppFontColor
+                 TextColor = SongTextBook.Style.AppFontColor
             };
 
             LabelContainer.Content = txtLabel;

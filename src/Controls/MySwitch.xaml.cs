@@ -79,7 +79,7 @@ namespace SongTextBook.Controls
 
 			SpliterCtrl.IsVisible = false;
 
-			LabelCtrl.TextColor = Style.AppFontColor;
+			LabelCtrl.TextColor = SongTextBook.Style.AppFontColor;
 		}
 		
 		/// <summary>

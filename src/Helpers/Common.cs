@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SongTextBook.Contracts;
 using SongTextBook.Model;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using XamStorage;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -117,7 +117,7 @@ namespace SongTextBook.Helpers
 		}
 
 
-		public static List<SongTextBook.Model.Song> GetSelectedSongs(List<Grouping<string, SongTextBook.Model.Song>> groupedSongs)
+		public static List<SongTextBook.Model.Song> GetSelectedSongs(this List<Grouping<string, SongTextBook.Model.Song>> groupedSongs)
 		{
 			var allSelectedSongs = new List<SongTextBook.Model.Song>();
 			if (groupedSongs != null && groupedSongs.Any())
@@ -710,7 +710,7 @@ namespace SongTextBook.Helpers
 			return !IsDef(obj, checkType);
 		}
 
-		public static bool IsDef(object obj, bool checkType = true)
+		public static bool IsDef(this object obj, bool checkType = true)
 		{
 			if (obj == null)
 			{

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using SongTextBook.Contracts;
 using SongTextBook.Helpers;
 using SongTextBook.Model;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 
 namespace SongTextBook.Services
 {

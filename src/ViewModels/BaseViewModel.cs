@@ -15,7 +15,7 @@ using Prism.Navigation;
 using SongTextBook.Contracts;
 using SongTextBook.Helpers;
 using SongTextBook.Model;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using SongTextBook.Resources;
 using SongTextBook.Services.Events;
 using Xamarin.Forms;

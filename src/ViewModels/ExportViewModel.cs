@@ -2,7 +2,7 @@ using Acr.UserDialogs;
 using Prism.Navigation;
 using SongTextBook.Services.Events;
 using SongTextBook.Model;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using SongTextBook.Resources;
 using SongTextBook.Views;
 using System;

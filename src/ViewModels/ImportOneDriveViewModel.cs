@@ -2,7 +2,7 @@ using Acr.UserDialogs;
 using Prism.Navigation;
 using SongTextBook.Helpers;
 using SongTextBook.Model;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -10,7 +10,7 @@ using SongTextBook.Model;
 using SongTextBook.Services;
 using SongTextBook.Services.Events;
 using SongTextBook.Views;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using Xamarin.Forms;
 
 namespace SongTextBook.ViewModels

@@ -10,7 +10,7 @@ using Acr.UserDialogs;
 using Plugin.FilePicker.Abstractions;
 using Plugin.FilePicker;
 using SongTextBook.Services.Events;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using SongTextBook.Helpers;
 using Prism.Navigation;
 using SongTextBook.Resources;

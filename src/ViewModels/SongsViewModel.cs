@@ -5,7 +5,7 @@ using Plugin.FilePicker;
 using Prism.Navigation;
 using Acr.UserDialogs;
 using XamStorage;
-using SongTextBook.Model.Enums;
+using static SongTextBook.Model.Enums;
 using SongTextBook.Resources;
 using SongTextBook.Helpers;
 using DevicePlatform = Xamarin.Essentials.DevicePlatform;

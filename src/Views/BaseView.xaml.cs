@@ -142,7 +142,7 @@ namespace SongTextBook.Views
         {
             InitializeComponent();
             this.SetBinding(ContentPage.TitleProperty, new Binding("TitleText"));
-            BackgroundColor = Style.BaseBgColor;
+            BackgroundColor = SongTextBook.Style.BaseBgColor;
             Padding = new Thickness(0, 0, 0, 0);
 
             // Android gets no top margin; other platforms reserve 20 for the status bar until

@@ -6,7 +6,6 @@ using SongTextBook.Model;
 using SongTextBook.Services.Data;
 using SongTextBook.ViewModels;
 using SongTextBook.Views;
-using SongTextBook.Views.Popups;
 using Syncfusion.Licensing;
 using Syncfusion.SfPdfViewer.XForms;
 using System;

@@ -1,7 +1,6 @@
 using MovableListView;
 using SongTextBook.Controls;
 using SongTextBook.Converters;
-using SongTextBook.Core;
 using SongTextBook.ViewModels;
 using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Essentials;

@@ -1,5 +1,4 @@
 using SongTextBook.Helpers;
-using SongTextBook.Popups;
 using SongTextBook.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
