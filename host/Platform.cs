@@ -15,13 +15,30 @@ using Xamarin.Forms.Internals;
 namespace SongTextBook.Host
 {
     /// <summary>
-    /// Stand-in for the Xamarin.Forms platform: no renderer draws the pages. Work for the main
-    /// thread runs at once, timers and animations run on background timers, the device is an
-    /// Android phone, and page dialogs go to <see cref="Dialogs"/>.
+    /// Stand-in for the Xamarin.Forms platform: no renderer draws the pages. The app runs on one
+    /// main thread, as on the phone: work for it runs at once there and is queued to it from other
+    /// threads, where timers and animations tick. The device is an Android phone, and page dialogs
+    /// go to <see cref="Dialogs"/>.
     /// </summary>
     public static class HostPlatform
     {
         static bool _initialized;
+
+        internal static MainThread Main { get; } = new MainThread();
+
+        /// <summary>Exceptions that escaped the app's work on the main thread.</summary>
+        public static ConcurrentQueue<Exception> Errors { get; } = new ConcurrentQueue<Exception>();
+
+        /// <summary>Runs the action on the main thread and waits for it.</summary>
+        public static void Run(Action action) => Main.Invoke(action);
+
+        /// <summary>Runs the function on the main thread and waits for its result.</summary>
+        public static T Run<T>(Func<T> function)
+        {
+            T result = default;
+            Main.Invoke(() => result = function());
+            return result;
+        }
 
         /// <summary>Where the host reports dialogs, toasts and opened addresses; null is silent.</summary>
         public static Action<string> Output { get; set; }
@@ -43,9 +60,48 @@ namespace SongTextBook.Host
         public static App StartApp(PlatformInitializer initializer)
         {
             Init();
+            return Run(() => CreateApp(initializer));
+        }
+
+        static App CreateApp(PlatformInitializer initializer)
+        {
             var app = new App(initializer);
-            app.DescendantAdded += (sender, e) => WebViews.Watch(e.Element);
+            app.ModalPushed += (sender, e) => Attach(e.Modal);
+            app.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage)) Attach(app.MainPage);
+            };
+            Attach(app.MainPage);
+            foreach (var modal in app.MainPage?.Navigation.ModalStack ?? new Page[0])
+                Attach(modal);
             return app;
+        }
+
+        /// <summary>Puts a page and all that it will hold on screen.</summary>
+        static void Attach(Page page)
+        {
+            if (page == null) return;
+            page.DescendantAdded += (sender, e) => Show(e.Element);
+            Show(page);
+            foreach (var element in Descendants(page).ToList())
+                Show(element);
+        }
+
+        /// <summary>What a renderer does for an element put on screen: it is live, and a web view loads.</summary>
+        static void Show(Element element)
+        {
+            if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            WebViews.Watch(element);
+        }
+
+        static IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (var descendant in Descendants(child))
+                    yield return descendant;
+            }
         }
 
         /// <summary>Waits until the condition holds, up to the timeout; returns whether it held.</summary>
@@ -54,28 +110,40 @@ namespace SongTextBook.Host
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             while (DateTime.UtcNow < end)
             {
-                try
-                {
-                    if (condition()) return true;
-                }
-                catch (Exception)
-                {
-                }
+                if (Holds(condition)) return true;
                 Thread.Sleep(20);
             }
-            return condition();
+            return Holds(condition);
+        }
+
+        static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return Run(condition);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 
     class PlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => !HostPlatform.Main.IsCurrent;
 
         public string RuntimePlatform => Device.Android;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Dark;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            if (HostPlatform.Main.IsCurrent)
+                action();
+            else
+                HostPlatform.Main.Post(action);
+        }
 
         public Ticker CreateTicker() => new HostTicker();
 
@@ -115,10 +183,10 @@ namespace SongTextBook.Host
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => HostPlatform.Main.Post(() =>
             {
                 if (!callback()) timer.Dispose();
-            }, null, interval, interval);
+            }), null, interval, interval);
         }
     }
 
@@ -126,12 +194,81 @@ namespace SongTextBook.Host
     {
         Timer _timer;
 
-        protected override void EnableTimer() => _timer = new Timer(_ => SendSignals(), null, 0, 16);
+        protected override void EnableTimer() => _timer = new Timer(_ => HostPlatform.Main.Post(() => SendSignals()), null, 0, 16);
 
         protected override void DisableTimer()
         {
             _timer?.Dispose();
             _timer = null;
+        }
+    }
+
+    /// <summary>
+    /// The app's main thread: it runs queued work in order, with itself as the synchronization
+    /// context, so awaits in the app come back to it.
+    /// </summary>
+    class MainThread : SynchronizationContext
+    {
+        readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        readonly Thread _thread;
+
+        public MainThread()
+        {
+            _thread = new Thread(Loop) { IsBackground = true, Name = "Main" };
+            _thread.Start();
+        }
+
+        public bool IsCurrent => Thread.CurrentThread == _thread;
+
+        void Loop()
+        {
+            SetSynchronizationContext(this);
+            foreach (var action in _queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    HostPlatform.Errors.Enqueue(ex);
+                    HostPlatform.Output?.Invoke("[error] " + ex);
+                }
+            }
+        }
+
+        public void Post(Action action) => _queue.Add(action);
+
+        public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+
+        public void Invoke(Action action)
+        {
+            if (IsCurrent)
+            {
+                action();
+                return;
+            }
+            Exception error = null;
+            using var done = new ManualResetEventSlim();
+            _queue.Add(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            done.Wait();
+            if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
     }
 

@@ -28,7 +28,7 @@ namespace SongTextBook.Host
             }
             // The start page loads the library and may open a page over itself.
             Thread.Sleep(1500);
-            Console.WriteLine(Screen.Describe(PageNavigationService.GetCurrentPage()));
+            Console.WriteLine(HostPlatform.Run(() => Screen.Describe(PageNavigationService.GetCurrentPage())));
             return 0;
         }
     }

@@ -26,7 +26,7 @@ namespace SongTextBook.Host
             HostPlatform.Output?.Invoke("[web] " + source.Url);
             if (!source.Url.StartsWith(DropboxOAuth2Helper.AuthorizeAddress)) return;
             var redirect = DropboxOAuth2Helper.AnswerSignIn(new Uri(source.Url)).ToString();
-            System.Threading.Tasks.Task.Run(() =>
+            HostPlatform.Main.Post(() =>
                 ((IWebViewController)webView).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = redirect }, redirect)));
         }
     }

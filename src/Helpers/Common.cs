@@ -83,6 +83,8 @@ namespace SongTextBook.Helpers
 				transposedChord = chord.ToLower().Replace("ab", "G#");
 			else if (chord.ToLower().StartsWith("as"))
 				transposedChord = chord.ToLower().Replace("as", "G#");
+			else if (chord.ToLower().StartsWith("bb"))
+				transposedChord = chord.ToLower().Replace("bb", useAisInsteadOfBb == true ? "A#" : "Bb");
 			else if (chord.ToLower().StartsWith("b"))
 				transposedChord = chord.ToLower().Replace("b", useAisInsteadOfBb == true ? "A#" : "Bb");
 			else

@@ -122,8 +122,16 @@ namespace SongTextBook.ViewModels
         public HomeViewModel(INavigationService navigationService) : base(navigationService)
         {
             ShowAz = new Command(() => ShowAllSongs());
-            ShowBooksCommand = new Command(() => ShowGroups(MyList.BookList));
-            ShowSets = new Command(() => ShowGroups(MyList.SetsList));
+            ShowBooksCommand = new Command(async () =>
+            {
+                _allBooks = await BookDataStore.LoadAllAsync();
+                ShowGroups(MyList.BookList);
+            });
+            ShowSets = new Command(async () =>
+            {
+                _allSets = await SongsSetDataStore.LoadAllAsync();
+                ShowGroups(MyList.SetsList);
+            });
             OpenGroupedSongsCommand = new Command<Grouped>(OpenGroupedSongs);
             OpenGroupedListCommand = new Command(OpenGroupedList);
             OpenPreviousBookCommand = new Command(() => OpenNeighbourBook(-1));
@@ -144,24 +152,21 @@ namespace SongTextBook.ViewModels
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            // Books, sets and settings may have changed on the page that was closed.
+            await LoadDataAsync();
             if (_isStarted) return;
             _isStarted = true;
 
-            await LoadDataAsync();
+            // The free edition offers the full version at most once a day, and not on the day of
+            // the first launch, which opens the settings instead.
+            var today = (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
+            var offerFullVersion = AppInfo.IsLittleApp && Settings.LastCheckBuyFullVersion != today;
+            if (Settings.FirstLaunchValue || offerFullVersion)
+                Settings.LastCheckBuyFullVersion = today;
             if (Settings.FirstLaunchValue)
-            {
                 await NavigationService.NavigateAsync(nameof(SettingsView), null, true);
-            }
-            else if (AppInfo.IsLittleApp)
-            {
-                // The full version is offered at most once a day.
-                var today = (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
-                if (Settings.LastCheckBuyFullVersion != today)
-                {
-                    Settings.LastCheckBuyFullVersion = today;
-                    await NavigationService.NavigateAsync(nameof(BuyFullversionView), null, true);
-                }
-            }
+            else if (offerFullVersion)
+                await NavigationService.NavigateAsync(nameof(BuyFullversionView), null, true);
         }
 
         private async void ReloadSongList()
@@ -190,6 +195,7 @@ namespace SongTextBook.ViewModels
             RaisePropertyChanged(nameof(CollapseMenu));
             RaisePropertyChanged(nameof(TxtVierBgColor));
 
+            var searchText = _searchText;
             switch (_currentList)
             {
                 case AvailibleLists.BookList:
@@ -210,6 +216,8 @@ namespace SongTextBook.ViewModels
                     ShowAllSongs();
                     break;
             }
+            if (!string.IsNullOrEmpty(searchText) && IsFilterVisible)
+                SearchText = searchText;
 
             var shown = _selectedSongItem == null ? null : _allSongs.FirstOrDefault(s => s.Id == _selectedSongItem.Id);
             _selectedSongItem = null;

@@ -86,6 +86,9 @@ namespace Prism.Navigation
                             : (Page)_container.Resolve(type));
                     }
                     if (from != null) OnNavigatedFrom(from, parameters);
+                    var main = Application.Current.MainPage;
+                    while (main != null && main.Navigation.ModalStack.Count > 0)
+                        await main.Navigation.PopModalAsync(false);
                     Application.Current.MainPage = pages[0];
                     foreach (var page in pages.Where(p => !(p is NavigationPage))) OnNavigatedTo(page, parameters);
                 }

@@ -12,7 +12,7 @@ namespace SongTextBook.Tests
         public void StartShowsHomeAtTheRootOfANavigationPage()
         {
             using var app = new TestApp();
-            var navigation = Assert.IsType<NavigationPage>(app.App.MainPage);
+            var navigation = Assert.IsType<NavigationPage>(app.Get(() => app.App.MainPage));
             Assert.Equal("HomeView", navigation.RootPage.GetType().Name);
             Assert.IsType<HomeViewModel>(navigation.RootPage.BindingContext);
             Assert.True(app.Platform.AppInfo.IsLittleApp);
@@ -31,7 +31,7 @@ namespace SongTextBook.Tests
             {
                 app.Tap(page);
                 app.WaitForPage(page);
-                ((BaseViewModel)app.Current.BindingContext).CloseCommand.Execute(null);
+                app.Do(() => ((BaseViewModel)app.Current.BindingContext).CloseCommand.Execute(null));
                 app.WaitForPage("HomeView");
             }
         }

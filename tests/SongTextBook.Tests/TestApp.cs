@@ -6,7 +6,10 @@ using System.Linq;
 using Prism.Ioc;
 using Prism.Navigation;
 using SongTextBook.Controls;
+using System.Threading;
 using SongTextBook.Host;
+using SongTextBook.Model;
+using SongTextBook.ViewModels;
 using SongTextBook.Resources;
 using SongTextBook.Services;
 using Xamarin.Forms;
@@ -25,9 +28,10 @@ namespace SongTextBook.Tests
         public PlatformInitializer Platform { get; } = new PlatformInitializer();
         public App App { get; }
 
-        /// <param name="firstStart">false: the first launch and today's full-version offer are behind the user.</param>
+        /// <param name="firstStart">false: the first launch is behind the user, and so is today's full-version offer unless offerFullVersion.</param>
         /// <param name="fullEdition">the test's own switch to the full edition.</param>
-        public TestApp(bool firstStart = false, bool fullEdition = false, string home = null)
+        /// <param name="home">the personal folder of an earlier start, to start again.</param>
+        public TestApp(bool firstStart = false, bool fullEdition = false, string home = null, bool offerFullVersion = false)
         {
             Home = home ?? Path.Combine(Path.GetTempPath(), "songtextbook-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
@@ -36,21 +40,59 @@ namespace SongTextBook.Tests
             CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = new CultureInfo("en");
             while (Dialogs.Answers.TryDequeue(out _)) { }
             while (Dialogs.Shown.TryDequeue(out _)) { }
+            while (HostPlatform.Errors.TryDequeue(out _)) { }
             if (!firstStart && home == null)
             {
                 var settings = new AppSettingsService(new LocalizationService());
                 settings.FirstLaunchValue = false;
-                settings.LastCheckBuyFullVersion = (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
+                settings.LastCheckBuyFullVersion = offerFullVersion ? 0 : (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
             }
             if (fullEdition)
                 Platform.AppInfo.IsLittleApp = false;
             App = HostPlatform.StartApp(Platform);
             WaitFor(() => Current?.GetType().Name == "HomeView" || Current?.GetType().Name == "SettingsView", "the start page");
+            Thread.Sleep(300);
         }
 
-        public Page Current => PageNavigationService.GetCurrentPage();
+        /// <summary>Clears the dialog log, acts, and waits for a dialog holding the text.</summary>
+        public void ExpectDialog(string text, Action act)
+        {
+            while (Dialogs.Shown.TryDequeue(out _)) { }
+            act();
+            WaitFor(() => Dialogs.Shown.Any(d => d.Contains(text)), "the dialog " + text + " (shown: " + string.Join(" / ", Dialogs.Shown) + ")");
+        }
+
+        /// <summary>Types a song into NewSongView, opened from Home's menu, saves it and goes back to Home.</summary>
+        public Song AddSong(string name, string artist, string text)
+        {
+            Tap("NewSongView");
+            WaitForPage("NewSongView");
+            var vm = Vm<NewSongViewModel>();
+            WaitFor(() => vm.IsDefaultFormat, "the song editor");
+            ExpectDialog(vm.SavedTxt, () => Do(() =>
+            {
+                vm.Name = name;
+                vm.Artist = artist;
+                vm.SongText = text;
+                vm.SaveCommand.Execute(null);
+            }));
+            Do(() => vm.CloseCommand.Execute(null));
+            WaitForPage("HomeView");
+            var home = Vm<HomeViewModel>();
+            WaitFor(() => home.SongsList.SelectMany(g => g).Any(s => s.Name == name), name + " on Home");
+            Thread.Sleep(200);
+            return Get(() => home.SongsList.SelectMany(g => g).First(s => s.Name == name));
+        }
+
+        public Page Current => HostPlatform.Run(PageNavigationService.GetCurrentPage);
 
         public T Vm<T>() => (T)Current.BindingContext;
+
+        /// <summary>Acts on the app on its main thread.</summary>
+        public void Do(Action action) => HostPlatform.Run(action);
+
+        /// <summary>Reads from the app on its main thread.</summary>
+        public T Get<T>(Func<T> function) => HostPlatform.Run(function);
 
         public T Resolve<T>() => App.Container.Resolve<T>();
 
@@ -62,14 +104,18 @@ namespace SongTextBook.Tests
         public void WaitForPage(string name) => WaitFor(() => Current?.GetType().Name == name && Current.BindingContext != null, name);
 
         /// <summary>The elements of the current page, depth first.</summary>
-        public IEnumerable<Element> Elements(Element root = null)
+        public List<Element> Elements() => Get(() =>
         {
-            root = root ?? Current;
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-                foreach (var e in Elements(child))
-                    yield return e;
-        }
+            var all = new List<Element>();
+            void Add(Element e)
+            {
+                all.Add(e);
+                foreach (var child in ((IElementController)e).LogicalChildren)
+                    Add(child);
+            }
+            Add(PageNavigationService.GetCurrentPage());
+            return all;
+        });
 
         /// <summary>Taps the button whose text, image or command parameter is the given one.</summary>
         public void Tap(string button)
@@ -78,14 +124,22 @@ namespace SongTextBook.Tests
                 e is MyButton b && (b.Text == button || b.Image == button || b.CommandParameter as string == button)
                 || e is Button x && (x.Text == button || x.CommandParameter as string == button));
             Assert.True(found != null, "No button " + button + " on " + Current.GetType().Name);
-            if (found is MyButton myButton)
-                myButton.Click();
-            else
-                ((IButtonController)found).SendClicked();
+            Do(() =>
+            {
+                if (found is MyButton myButton)
+                    myButton.Click();
+                else
+                    ((IButtonController)found).SendClicked();
+            });
         }
 
+        /// <summary>Fails the test when the app's work on the main thread threw.</summary>
         public void Dispose()
         {
+            var errors = new List<Exception>();
+            while (HostPlatform.Errors.TryDequeue(out var error))
+                errors.Add(error);
+            Assert.Empty(errors);
         }
     }
 }
