@@ -132,7 +132,7 @@ namespace SongTextBook.ViewModels
                 TempBookSongs = CurrentBook.GetBookSongs(AllSongs);
                 // Replaces the collection instance after clearing the old one; the view only sees
                 // the new one through RaiseAllPropertiesChanged.
-                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs);
+                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs.ToList());
             }
             RaiseAllPropertiesChanged();
         }
@@ -172,7 +172,7 @@ namespace SongTextBook.ViewModels
             if (!TempBookSongs.Contains(song))
             {
                 TempBookSongs.Add(song);
-                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs);
+                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs.ToList());
                 RaiseAllPropertiesChanged();
             }
         }
@@ -197,11 +197,10 @@ namespace SongTextBook.ViewModels
                 var confirm = await UserDialogs.ConfirmAsync(AppResources.ConfirmMsg, AppResources.DeleteSelected);
                 if (confirm)
                 {
-                    TempBookSongs.Clear();
-                    // Rebuilds the working list from the unselected songs of the grouped view;
-                    // nothing is stored until save.
-                    TempBookSongs = Common.GetNotSelectedSongs(CurrentBookSongs.ToList());
-                    CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs);
+                    // Keeps the unselected songs of the working list in their order; nothing is
+                    // stored until save.
+                    TempBookSongs = TempBookSongs.Where(s => !s.IsSelected).ToList();
+                    CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs.ToList());
                     RaisePropertyChanged(nameof(CurrentBookSongs));
                 }
             }
@@ -218,7 +217,7 @@ namespace SongTextBook.ViewModels
             {
                 // Removes the song only from this book's working list, not from the song store.
                 TempBookSongs.Remove(song);
-                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs);
+                CurrentBookSongs = Common.GetObservableGroupedSongs(TempBookSongs.ToList());
                 RaisePropertyChanged(nameof(CurrentBookSongs));
             }
         }

@@ -122,7 +122,7 @@ namespace SongTextBook.Tests
         {
             var found = Elements().FirstOrDefault(e =>
                 e is MyButton b && (b.Text == button || b.Image == button || b.CommandParameter as string == button)
-                || e is Button x && (x.Text == button || x.CommandParameter as string == button));
+                || e is Button x && (x.Text == button || x.CommandParameter as string == button || x.ImageSource is FileImageSource f && f.File == button));
             Assert.True(found != null, "No button " + button + " on " + Current.GetType().Name);
             Do(() =>
             {
