@@ -52,7 +52,7 @@ namespace SongTextBook.Host
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
             Dialogs.Subscribe();
-            Acr.UserDialogs.UserDialogs.Notified += text => Output?.Invoke("[info] " + text);
+            Acr.UserDialogs.UserDialogs.Notified += text => Dialogs.Log("info", text, null);
             Xamarin.Essentials.Launcher.Opened += uri => Output?.Invoke("[open] " + uri);
         }
 
@@ -286,7 +286,8 @@ namespace SongTextBook.Host
 
     /// <summary>
     /// Answers the pages' dialogs: each takes the next queued answer (true or false for an alert
-    /// with two buttons, the text or null for a prompt), else it is dismissed. Every dialog is logged.
+    /// with two buttons, the text or null for a prompt), else it is dismissed. Every dialog is
+    /// logged, and so are the texts of loading dialogs and toasts.
     /// </summary>
     public static class Dialogs
     {
@@ -315,7 +316,7 @@ namespace SongTextBook.Host
             });
         }
 
-        static void Log(string kind, string title, string message)
+        internal static void Log(string kind, string title, string message)
         {
             var text = string.Join(": ", new[] { title, message }.Where(t => !string.IsNullOrEmpty(t)));
             Shown.Enqueue(text);

@@ -49,6 +49,7 @@ namespace SongTextBook.Tests
             }
             if (fullEdition)
                 Platform.AppInfo.IsLittleApp = false;
+            HostPlatform.Output = Environment.GetEnvironmentVariable("SONGTEXTBOOK_TEST_OUTPUT") == null ? null : Console.WriteLine;
             App = HostPlatform.StartApp(Platform);
             WaitFor(() => Current?.GetType().Name == "HomeView" || Current?.GetType().Name == "SettingsView", "the start page");
             Thread.Sleep(300);
