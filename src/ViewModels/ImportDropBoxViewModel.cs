@@ -34,7 +34,6 @@ namespace SongTextBook.ViewModels
         public ICommand CancleImportCommand => new Command(CancelImport);
         public ICommand GoBackToFolderCommand => new Command(GoBackToFolder);
         public ICommand DownloadAllCommand => new Command(() => DownloadAllFilesAsync());
-        public string CurrentImportingSong { get; set; }
         public bool IsDownloading 
         { 
             get 
@@ -156,13 +155,12 @@ namespace SongTextBook.ViewModels
 
         private void GoBackToFolder()
         {
-            // Only the second-to-last segment is kept, so "/a/b" opens "/a" but "/a/b/c" opens
-            // "/b", not "/a/b". A root path like "/a" splits into two parts and reopens "/", the
-            // root listing.
+            // The last segment is dropped, so "/a/b/c" opens "/a/b" and a root path like "/a"
+            // reopens "/", the root listing.
             var paths = backPath.Split('/');
             if (paths.Length > 0 & paths.Length - 2 >= 0)
             {
-                OpenFolder("/" + paths[paths.Length - 2]);
+                OpenFolder("/" + string.Join("/", paths.Skip(1).Take(paths.Length - 2)));
             }
         }
 
@@ -402,7 +400,7 @@ namespace SongTextBook.ViewModels
 
         private async Task UpdateBooks()
         {
-            CurrentImportingSong = UpdatingSongSetsTxt;
+            CurrentImportingSong = UpdatingBooksTxt;
             RaisePropertyChanged(nameof(CurrentImportingSong));
             await Helpers.Common.UpdateBooks(importedSongs, BookDataStore);
         }

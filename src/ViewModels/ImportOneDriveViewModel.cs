@@ -372,7 +372,7 @@ namespace SongTextBook.ViewModels
 
         private async Task UpdateBooks()
         {
-            CurrentImportingSong = UpdatingSongSetsTxt;
+            CurrentImportingSong = UpdatingBooksTxt;
             RaisePropertyChanged(nameof(CurrentImportingSong));
             await Helpers.Common.UpdateBooks(importedSongs, BookDataStore);
         }
