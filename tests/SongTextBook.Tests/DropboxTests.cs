@@ -19,7 +19,7 @@ namespace SongTextBook.Tests
         public async Task ImportSignsInListsFoldersAndImportsOneFileThenAll()
         {
             using var app = new TestApp();
-            Directory.CreateDirectory(Path.Combine(Account(app), "Hymns"));
+            Directory.CreateDirectory(Path.Combine(Account(app), "Hymns", "Old"));
             File.WriteAllText(Path.Combine(Account(app), "a.txt"), "{title:Amazing Grace}\n{book:Worship}\n[G]Amazing grace\n");
             File.WriteAllText(Path.Combine(Account(app), "b.chopro"), "{title:Be Thou My Vision}\n[D]Be thou\n");
             File.WriteAllText(Path.Combine(Account(app), "Hymns", "c.cho"), "{title:Come Thou Fount}\n[C]Come\n");
@@ -34,7 +34,11 @@ namespace SongTextBook.Tests
             Assert.Equal(new[] { "Hymns", "a.txt", "b.chopro" }, app.Get(() => vm.ImportFileList.Select(f => f.Name).ToArray()));
 
             app.Do(() => vm.SelectedItem = vm.ImportFileList[0]);
-            app.WaitFor(() => vm.ImportFileList.Count == 1 && vm.ImportFileList[0].Name == "c.cho", "the folder");
+            app.WaitFor(() => vm.ImportFileList.Count == 2 && vm.ImportFileList[1].Name == "c.cho", "the folder");
+            app.Do(() => vm.SelectedItem = vm.ImportFileList[0]);
+            app.WaitFor(() => vm.ImportFileList.Count == 0 && vm.BackPath == "Hymns/Old", "the inner folder");
+            app.Do(() => vm.GoBackToFolderCommand.Execute(null));
+            app.WaitFor(() => vm.ImportFileList.Count == 2, "the folder again");
             app.Do(() => vm.GoBackToFolderCommand.Execute(null));
             app.WaitFor(() => vm.ImportFileList.Count == 3, "the root again");
 
