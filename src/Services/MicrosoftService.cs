@@ -23,7 +23,11 @@ namespace SongTextBook.Services
         IPublicClientApplication publicClientApplication;
         private readonly string ClientID = "YOUR_CLIENT_ID";
         private readonly string[] Scopes = { "User.Read", "Files.Read.All" };
-        private readonly string GraphUrl = "https://graph.microsoft.com/v1.0/me";
+        /// <summary>
+        /// The Graph address: the setting SONGTEXTBOOK_GRAPH_URL, else Microsoft's.
+        /// </summary>
+        private readonly string GraphBaseUrl = Environment.GetEnvironmentVariable("SONGTEXTBOOK_GRAPH_URL") ?? "https://graph.microsoft.com/v1.0";
+        private string GraphUrl => GraphBaseUrl + "/me";
         InteractiveAuthenticationProvider authProvider;
         GraphServiceClient graphClient;
 
@@ -36,7 +40,7 @@ namespace SongTextBook.Services
                 .WithRedirectUri($"msauth.com.songtextbook://auth")
                 .Build();
             authProvider = new InteractiveAuthenticationProvider(publicClientApplication, Scopes);
-            graphClient = new GraphServiceClient(authProvider);
+            graphClient = new GraphServiceClient(GraphBaseUrl, authProvider);
         }
 
         /// <summary>

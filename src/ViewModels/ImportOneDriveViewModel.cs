@@ -226,9 +226,7 @@ namespace SongTextBook.ViewModels
                 fileList = fileList.OrderBy(f => f.Name).ToList();
                 foreach (var item in fileList)
                 {
-                    var fileExtention = System.IO.Path.GetExtension(item.Name);
-                    // Here the extension is passed with its dot still on, unlike the Dropbox path,
-                    // which strips it.
+                    var fileExtention = System.IO.Path.GetExtension(item.Name).Replace(".", "");
                     if (Device.RuntimePlatform != Device.Android || Helpers.Common.IsAndroidAllowedFile(fileExtention))
                     {
                         ImportFileList.Add(item);
