@@ -44,7 +44,7 @@ namespace SongTextBook.Controls
           );
 
         public static readonly BindableProperty SelectedColorProperty =
-          BindableProperty.Create("SelectedColor", typeof(string), typeof(MyColorPicker), string.Empty, BindingMode.OneWay);
+          BindableProperty.Create("SelectedColor", typeof(string), typeof(MyColorPicker), string.Empty, BindingMode.TwoWay);
 
         public string InitColor { get => (string)GetValue(InitColorProperty); set => SetValue(InitColorProperty, value); }
 

@@ -227,9 +227,11 @@ namespace SongTextBook.ViewModels
             CloseAsync();
         }
 
-        public override void OnNavigatedTo(INavigationParameters parameters)
+        public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
+            // The stored settings are read before the fields are filled from them.
+            await LoadUserDataAsync();
 
             // Phones start with the menu collapsed on first launch. Other idioms keep the default
             // of false.

@@ -232,6 +232,7 @@ namespace SongTextBook.ViewModels
 
         private async void LoadData(INavigationParameters parameters)
         {
+            await LoadUserDataAsync();
             // Without settings the chords fall back to the default notation (no A#, no H).
             Chords = Common.GetChords(CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false, true);
             AllSongs = new List<Song>();
