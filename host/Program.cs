@@ -7,7 +7,7 @@ namespace SongTextBook.Host
 {
     /// <summary>
     /// Starts the app as the phone would, waits for its start navigation and prints the screen it
-    /// shows. The app's personal folder is SONGTEXTBOOK_HOME, else ~/.songtextbook.
+    /// shows: the main page and any page over it. The app's personal folder is SONGTEXTBOOK_HOME, else ~/.songtextbook.
     /// </summary>
     public static class Program
     {
@@ -28,7 +28,15 @@ namespace SongTextBook.Host
             }
             // The start page loads the library and may open a page over itself.
             Thread.Sleep(1500);
-            Console.WriteLine(HostPlatform.Run(() => Screen.Describe(PageNavigationService.GetCurrentPage())));
+            Console.WriteLine(HostPlatform.Run(() =>
+            {
+                // The main page first, then each page shown over it.
+                var main = Xamarin.Forms.Application.Current.MainPage;
+                var text = Screen.Describe(main is Xamarin.Forms.NavigationPage navigation ? navigation.CurrentPage : main);
+                foreach (var page in main.Navigation.ModalStack)
+                    text += "over it:\n" + Screen.Describe(page);
+                return text;
+            }));
             return 0;
         }
     }

@@ -31,6 +31,11 @@ namespace SongTextBook.Tests
             var letters = app.Get(() => app.Elements().OfType<SelectionView>().Single().GetAllNaviButtons());
             Assert.Equal(new[] { "A", "B", "K" }, letters.Select(b => b.Text));
             Assert.Equal("Knockin on Heavens Door", letters.Last().FirstSongInList.Name);
+            var list = app.Get(() => app.Elements().OfType<SongListView>().Single());
+            object scrolledTo = null;
+            list.ScrollToRequested += (sender, e) => scrolledTo = ((ITemplatedItemsListScrollToRequestedEventArgs)e).Item;
+            app.Do(() => ((IButtonController)letters.Last()).SendClicked());
+            Assert.Same(letters.Last().FirstSongInList, scrolledTo);
 
             app.Do(() => vm.SearchText = "dyl");
             Assert.Equal(new[] { "Blowin in the Wind", "Knockin on Heavens Door" }, Names(app, vm));

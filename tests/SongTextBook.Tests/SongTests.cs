@@ -34,6 +34,15 @@ namespace SongTextBook.Tests
             Assert.Equal(("Amazing Grace", "John Newton", "[G]Amazing grace", SongFormat.txt), (stored.Name, stored.Artist, stored.SongText, stored.Format));
 
             var vm = OpenNewSong(app);
+            app.Do(() =>
+            {
+                vm.SongText = "[C]amazing [Bb]grace";
+                vm.ToUpperCommand.Execute(null);
+                vm.TransposeUpCommand.Execute(null);
+            });
+            Assert.Equal("[C#]AMAZING [B]GRACE", vm.SongText.TrimEnd());
+            app.Do(() => vm.DeleteCurrentFileCommand.Execute(null));
+            Assert.Equal("", vm.SongText);
             app.ExpectDialog(vm.AddSongNameTxt, () => app.Do(() => vm.SaveCommand.Execute(null)));
             app.ExpectDialog("A song with this name already exists", () => app.Do(() =>
             {
