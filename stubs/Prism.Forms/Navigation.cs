@@ -94,6 +94,8 @@ namespace Prism.Navigation
                 }
                 else
                 {
+                    // A page that is no longer shown navigates nowhere.
+                    if (!IsShown(from)) return new NavigationResult();
                     var page = CreatePage(name);
                     OnNavigatedFrom(from, parameters);
                     var navigationPage = from.Parent as NavigationPage;
@@ -155,6 +157,13 @@ namespace Prism.Navigation
 
         static Type GetPageType(string name) =>
             PageNavigationRegistry.GetPageType(name) ?? throw new InvalidOperationException($"No page is registered for navigation as '{name}'.");
+
+        static bool IsShown(Page page)
+        {
+            var main = Application.Current.MainPage;
+            var shown = main.Navigation.ModalStack.Prepend(main).ToList();
+            return shown.Contains(page) || page.Parent is NavigationPage navigationPage && shown.Contains(navigationPage) && navigationPage.Navigation.NavigationStack.Contains(page);
+        }
 
         Page CreatePage(string name) => (Page)_container.Resolve(GetPageType(name));
 
