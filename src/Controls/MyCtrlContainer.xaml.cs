@@ -111,7 +111,7 @@ namespace SongTextBook.Controls
 
         public static readonly BindableProperty LabelTextProperty =
          BindableProperty.Create(nameof(LabelText), typeof(string), typeof(MyCtrlContainer), string.Empty,
-             BindingMode.OneWayToSource, propertyChanged: (bindable, value, newValue) =>
+             BindingMode.OneWay, propertyChanged: (bindable, value, newValue) =>
              {
                  MyCtrlContainer Container = bindable as MyCtrlContainer;
 
