@@ -104,6 +104,19 @@ namespace SongTextBook.Host
             }
         }
 
+        /// <summary>Waits until no work has been queued to the main thread for the quiet time.</summary>
+        public static void WaitIdle(int quietMs = 300, int timeoutMs = 5000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            var quietSince = DateTime.UtcNow;
+            while (DateTime.UtcNow < end && DateTime.UtcNow - quietSince < TimeSpan.FromMilliseconds(quietMs))
+            {
+                Run(() => { });
+                if (!Main.IsIdle) quietSince = DateTime.UtcNow;
+                Thread.Sleep(20);
+            }
+        }
+
         /// <summary>Waits until the condition holds, up to the timeout; returns whether it held.</summary>
         public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
         {
@@ -219,6 +232,8 @@ namespace SongTextBook.Host
         }
 
         public bool IsCurrent => Thread.CurrentThread == _thread;
+
+        public bool IsIdle => _queue.Count == 0;
 
         void Loop()
         {

@@ -25,6 +25,7 @@ namespace SongTextBook.Tests
             await AddSongs(app, "Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
             app.Tap("BooksView");
             app.WaitForPage("BooksView");
+            app.WaitFor(() => app.Vm<BooksViewModel>().AllBooks != null, "the books");
 
             Dialogs.Answers.Enqueue("Hymns");
             app.Tap("plus.png");
@@ -86,6 +87,7 @@ namespace SongTextBook.Tests
             await AddSongs(app, "Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
             app.Tap("SetsView");
             app.WaitForPage("SetsView");
+            app.WaitFor(() => app.Vm<SetsViewModel>().AllSets != null, "the sets");
 
             Dialogs.Answers.Enqueue("Evening");
             app.Tap("plus.png");
@@ -139,6 +141,7 @@ namespace SongTextBook.Tests
             app.ExpectDialog(vm.NoNameOrSongsTxt, () => app.Tap("save.png"));
             app.Do(() => vm.CloseCommand.Execute(null));
             app.WaitForPage("SetsView");
+            app.WaitFor(() => sets.SongsSets?.Count == 1, "the set again");
 
             Dialogs.Answers.Enqueue(true);
             app.Do(() => sets.DeleteItemCommand.Execute(sets.SongsSets[0]));

@@ -52,7 +52,7 @@ namespace SongTextBook.Tests
             HostPlatform.Output = Environment.GetEnvironmentVariable("SONGTEXTBOOK_TEST_OUTPUT") == null ? null : Console.WriteLine;
             App = HostPlatform.StartApp(Platform);
             WaitFor(() => Current?.GetType().Name == "HomeView" || Current?.GetType().Name == "SettingsView", "the start page");
-            Thread.Sleep(300);
+            HostPlatform.WaitIdle();
         }
 
         /// <summary>Clears the dialog log, acts, and waits for a dialog holding the text.</summary>
@@ -137,6 +137,7 @@ namespace SongTextBook.Tests
         /// <summary>Fails the test when the app's work on the main thread threw.</summary>
         public void Dispose()
         {
+            HostPlatform.WaitIdle();
             var errors = new List<Exception>();
             while (HostPlatform.Errors.TryDequeue(out var error))
                 errors.Add(error);
