@@ -95,6 +95,12 @@ namespace SongTextBook.Tests
 
             app.Do(() => vm.CloseCommand.Execute(null));
             app.WaitForPage("HomeView");
+            var home = app.Vm<HomeViewModel>();
+            app.WaitFor(() => home.HasSongs, "the song on Home");
+            app.Do(() => home.SelectedSongItem = home.SongsList.SelectMany(g => g).Single());
+            app.WaitFor(() => home.ViewerCtrl is Controls.CustomWebView, "the attachment on Home");
+            Assert.Equal(Path.Combine(ImportedFiles(app), song.FileName), ((Controls.CustomWebView)home.ViewerCtrl).Uri);
+            Assert.False(home.HasChord);
             vm = OpenNewSong(app);
             CrossMedia.NextPhoto = photo;
             app.Do(() => vm.TakePhotoCommand.Execute(null));
