@@ -18,8 +18,6 @@ namespace SongTextBook.DataStore
         public override async Task<bool> CanSaveAsync(Book entity) =>
             !string.IsNullOrEmpty(entity.Name) && await Connection.Table<Book>().Where(s => s.Name == entity.Name && s.Id != entity.Id).CountAsync() == 0;
 
-        public Task<Book> LoadFromIdAsync(int id) => Connection.FindAsync<Book>(id);
-
         public Task<Book> LoadFromNameAsync(string name) => Connection.Table<Book>().Where(s => s.Name == name).FirstOrDefaultAsync();
     }
 }

@@ -36,6 +36,11 @@ namespace SongTextBook.DataStore
 
         public Task<T> LoadAsync(object someKey) => Connection.FindAsync<T>(someKey);
 
+        /// <summary>
+        /// The entity with the Id, or null.
+        /// </summary>
+        public Task<T> LoadFromIdAsync(int id) => LoadAsync(id);
+
         public async Task<bool> ExistsAsync(T entity) => await Connection.FindAsync<T>(GetId(entity)) != null;
 
         public abstract Task<bool> CanSaveAsync(T entity);

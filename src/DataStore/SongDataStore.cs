@@ -18,8 +18,6 @@ namespace SongTextBook.DataStore
         public override async Task<bool> CanSaveAsync(Song entity) =>
             !string.IsNullOrEmpty(entity.Name) && await Connection.Table<Song>().Where(s => s.Name == entity.Name && s.Id != entity.Id).CountAsync() == 0;
 
-        public Task<Song> LoadFromIdAsync(int id) => Connection.FindAsync<Song>(id);
-
         public Task<Song> LoadFromNameAsync(string name) => Connection.Table<Song>().Where(s => s.Name == name).FirstOrDefaultAsync();
     }
 }

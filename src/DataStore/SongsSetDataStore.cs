@@ -18,8 +18,6 @@ namespace SongTextBook.DataStore
         public override async Task<bool> CanSaveAsync(SongsSet entity) =>
             !string.IsNullOrEmpty(entity.Name) && await Connection.Table<SongsSet>().Where(s => s.Name == entity.Name && s.Id != entity.Id).CountAsync() == 0;
 
-        public Task<SongsSet> LoadFromIdAsync(int id) => Connection.FindAsync<SongsSet>(id);
-
         public Task<SongsSet> LoadFromNameAsync(string name) => Connection.Table<SongsSet>().Where(s => s.Name == name).FirstOrDefaultAsync();
     }
 }

@@ -73,7 +73,6 @@ namespace SongTextBook.Services
 
         private void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(_values));
         }
     }

@@ -422,13 +422,12 @@ namespace SongTextBook.ViewModels
             var settings = CurrentUserSettings;
             var textColor = string.IsNullOrEmpty(settings?.SongTextColor) ? Common.ConvertToHex(SongTextBook.Style.SongTextColor) : settings.SongTextColor;
             var chordColor = string.IsNullOrEmpty(settings?.SongChrodColor) ? SongTextBook.Style.SongChordColorHex : settings.SongChrodColor;
-            var bgColor = string.IsNullOrEmpty(settings?.SongTextViewerBgColor) ? Common.ConvertToHex(SongTextBook.Style.SongTextViewerBgColor) : settings.SongTextViewerBgColor;
             var textSize = settings == null || settings.TextFontsize <= 0 ? SongTextBook.Style.TextFontsize : settings.TextFontsize;
             var chordSize = settings == null || settings.ChordFontsize <= 0 ? SongTextBook.Style.ChordFontsize : settings.ChordFontsize;
 
             var html = new StringBuilder();
             html.Append("<html><head><style>")
-                .Append($"body{{background-color:{bgColor};color:{textColor};font-size:{textSize}px;}}")
+                .Append($"body{{background-color:{Common.ConvertToHex(TxtVierBgColor)};color:{textColor};font-size:{textSize}px;}}")
                 .Append($".line{{white-space:pre;margin-bottom:{settings?.TextLineSpacing ?? SongTextBook.Style.TextLineSpacing}px;}}")
                 .Append(".part{display:inline-block;vertical-align:bottom;}")
                 .Append($".chord{{display:block;color:{chordColor};font-size:{chordSize}px;padding-bottom:{settings?.ChordSpacing ?? SongTextBook.Style.ChordSpacing}px;}}")

@@ -10,19 +10,11 @@ namespace SongTextBook.Tests
 {
     public class BookAndSetTests
     {
-        static async Task<Song[]> AddSongs(TestApp app, params string[] names)
-        {
-            var store = app.Resolve<ISongDataStore>();
-            foreach (var name in names)
-                await store.InsertAsync(new Song { Name = name, SongText = "[C]" + name });
-            return (await store.LoadAllAsync()).ToArray();
-        }
-
         [Fact]
         public async Task ABookIsMadeFilledRenamedAndSavedFromItsPages()
         {
             using var app = new TestApp();
-            await AddSongs(app, "Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
+            await app.StoreSongs("Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
             app.Tap("BooksView");
             app.WaitForPage("BooksView");
             app.WaitFor(() => app.Vm<BooksViewModel>().AllBooks != null, "the books");
@@ -57,7 +49,7 @@ namespace SongTextBook.Tests
         public async Task TheFreeEditionRefusesAFourthBookAndADeletedBookLeavesItsSongs()
         {
             using var app = new TestApp();
-            var songs = await AddSongs(app, "Amazing Grace");
+            var songs = await app.StoreSongs("Amazing Grace");
             var store = app.Resolve<IBookDataStore>();
             foreach (var name in new[] { "A", "B", "C" })
             {
@@ -84,7 +76,7 @@ namespace SongTextBook.Tests
         public async Task ASetIsMadeReorderedAndPlayedInThatOrder()
         {
             using var app = new TestApp();
-            await AddSongs(app, "Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
+            await app.StoreSongs("Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
             app.Tap("SetsView");
             app.WaitForPage("SetsView");
             app.WaitFor(() => app.Vm<SetsViewModel>().AllSets != null, "the sets");
@@ -122,7 +114,7 @@ namespace SongTextBook.Tests
         public async Task ASetNeedsANameAndSongsAndADeletedSetLeavesItsSongs()
         {
             using var app = new TestApp();
-            var songs = await AddSongs(app, "Amazing Grace");
+            var songs = await app.StoreSongs("Amazing Grace");
             var set = new SongsSet { Name = "Evening" };
             set.AddSong(songs[0]);
             await app.Resolve<ISongsSetDataStore>().InsertAsync(set);

@@ -90,8 +90,7 @@ namespace SongTextBook.Tests
             using var app = new TestApp();
             var store = app.Resolve<ISongDataStore>();
             await store.InsertAsync(new Song { Name = "Amazing Grace", Artist = "John Newton", ChordKey = "G", Format = SongFormat.txt, SongText = "[G]Amazing grace\n[C]how sweet" });
-            await store.InsertAsync(new Song { Name = "Be Thou My Vision", Format = SongFormat.txt, SongText = "[D]Be thou" });
-            await store.InsertAsync(new Song { Name = "Come Thou Fount", Format = SongFormat.txt, SongText = "[C]Come" });
+            await app.StoreSongs("Be Thou My Vision", "Come Thou Fount");
             app.Tap("ExportView");
             app.WaitForPage("ExportView");
             var vm = app.Vm<ExportViewModel>();
@@ -99,13 +98,7 @@ namespace SongTextBook.Tests
 
             app.ExpectDialog(vm.NoSongSelectedTxt, () => app.Do(() => vm.ExportToCloudCommand.Execute(null)));
             app.Tap(vm.FilesTxt);
-            app.Do(() =>
-            {
-                var all = vm.SongsGrouped.SelectMany(g => g).ToList();
-                vm.SelectedSongItem = all.Single(s => s.Name == "Amazing Grace");
-                vm.SelectedSongItem = all.Single(s => s.Name == "Come Thou Fount");
-                vm.ExportToCloudCommand.Execute(null);
-            });
+            app.ExportSelected(vm, "Amazing Grace", "Come Thou Fount");
             app.WaitForPage("LocalExportView");
             var export = app.Vm<LocalExportViewModel>();
             app.WaitFor(() => export.AllSongs.Count == 3, "the export page");

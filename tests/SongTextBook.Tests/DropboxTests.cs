@@ -3,10 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SongTextBook.Contracts;
 using SongTextBook.Host;
-using SongTextBook.Model;
 using SongTextBook.ViewModels;
 using Xunit;
-using static SongTextBook.Model.Enums;
 
 namespace SongTextBook.Tests
 {
@@ -62,10 +60,7 @@ namespace SongTextBook.Tests
         public async Task ExportSignsInAndWritesTheSelectedSongsIntoANewFolder()
         {
             using var app = new TestApp();
-            var store = app.Resolve<ISongDataStore>();
-            await store.InsertAsync(new Song { Name = "Amazing Grace", Format = SongFormat.txt, SongText = "[G]Amazing grace" });
-            await store.InsertAsync(new Song { Name = "Be Thou My Vision", Format = SongFormat.txt, SongText = "[D]Be thou" });
-            await store.InsertAsync(new Song { Name = "Come Thou Fount", Format = SongFormat.txt, SongText = "[C]Come" });
+            await app.StoreSongs("Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
             Directory.CreateDirectory(Path.Combine(Account(app), "Old"));
             app.Tap("ExportView");
             app.WaitForPage("ExportView");
@@ -73,14 +68,8 @@ namespace SongTextBook.Tests
             app.WaitFor(() => vm.AllSongs.Count == 3, "the songs");
 
             app.Tap(vm.DropBoxTxt);
-            app.WaitFor(() => vm.IsLoggedToCloud && app.Current == app.Get(() => ((Xamarin.Forms.NavigationPage)app.App.MainPage).Navigation.ModalStack.Last()) && app.Current.GetType().Name == "ExportView", "the sign-in");
-            app.Do(() =>
-            {
-                var all = vm.SongsGrouped.SelectMany(g => g).ToList();
-                vm.SelectedSongItem = all.Single(s => s.Name == "Amazing Grace");
-                vm.SelectedSongItem = all.Single(s => s.Name == "Come Thou Fount");
-                vm.ExportToCloudCommand.Execute(null);
-            });
+            app.WaitFor(() => vm.IsLoggedToCloud && app.Current.GetType().Name == "ExportView", "the sign-in");
+            app.ExportSelected(vm, "Amazing Grace", "Come Thou Fount");
             app.WaitForPage("ExportDropBoxView");
             var export = app.Vm<ExportDropBoxViewModel>();
             app.WaitFor(() => export.ExportFolderList.Any(f => f.Name == "Old"), "the account's folders");

@@ -7,6 +7,8 @@ using Prism.Ioc;
 using Prism.Navigation;
 using SongTextBook.Controls;
 using System.Threading;
+using System.Threading.Tasks;
+using SongTextBook.Contracts;
 using SongTextBook.Host;
 using SongTextBook.Model;
 using SongTextBook.ViewModels;
@@ -62,6 +64,24 @@ namespace SongTextBook.Tests
             act();
             WaitFor(() => Dialogs.Shown.Any(d => d.Contains(text)), "the dialog " + text + " (shown: " + string.Join(" / ", Dialogs.Shown) + ")");
         }
+
+        /// <summary>Stores text songs named so, each with its name as a chord line.</summary>
+        public async Task<Song[]> StoreSongs(params string[] names)
+        {
+            var store = Resolve<ISongDataStore>();
+            foreach (var name in names)
+                await store.InsertAsync(new Song { Name = name, Format = Model.Enums.SongFormat.txt, SongText = "[C]" + name });
+            return (await store.LoadAllAsync()).ToArray();
+        }
+
+        /// <summary>Selects the named songs on ExportView and exports them to the destination chosen.</summary>
+        public void ExportSelected(ExportViewModel vm, params string[] names) => Do(() =>
+        {
+            var all = vm.SongsGrouped.SelectMany(g => g).ToList();
+            foreach (var name in names)
+                vm.SelectedSongItem = all.Single(s => s.Name == name);
+            vm.ExportToCloudCommand.Execute(null);
+        });
 
         /// <summary>Types a song into NewSongView, opened from Home's menu, saves it and goes back to Home.</summary>
         public Song AddSong(string name, string artist, string text)

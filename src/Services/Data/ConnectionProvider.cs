@@ -29,7 +29,6 @@ namespace SongTextBook.Services.Data
 
         public void InitConnection()
         {
-            Directory.CreateDirectory(DocumentsPath);
             var connection = new SQLiteAsyncConnection(DbPath);
             connection.CreateTablesAsync<Song, Book, SongsSet, UserSettings>().Wait();
             _connection = connection;
