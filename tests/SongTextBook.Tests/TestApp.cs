@@ -53,7 +53,7 @@ namespace SongTextBook.Tests
                 Platform.AppInfo.IsLittleApp = false;
             HostPlatform.Output = Environment.GetEnvironmentVariable("SONGTEXTBOOK_TEST_OUTPUT") == null ? null : Console.WriteLine;
             App = HostPlatform.StartApp(Platform);
-            WaitFor(() => Current?.GetType().Name == "HomeView" || Current?.GetType().Name == "SettingsView", "the start page");
+            WaitFor(() => App.MainPage is NavigationPage navigation && navigation.RootPage.GetType().Name == "HomeView", "the start page");
             HostPlatform.WaitIdle();
         }
 
