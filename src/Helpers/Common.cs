@@ -59,34 +59,33 @@ namespace SongTextBook.Helpers
 
 		#region Chord management
 		/// <summary>
-		/// Only the start of the chord decides the branch, but Replace acts on every match in the
-		/// lowercased string. Matched chords therefore come back lowercased apart from the new
-		/// root, for example "Dbm7" becomes "C#m7". A chord that matches no branch is returned as
-		/// it is.
+		/// Only the start of the chord is rewritten and the rest stays, for example "Dbm7" becomes
+		/// "C#m7". A written B means B flat only in the H notation. A chord that matches no branch
+		/// is returned as it is.
 		/// </summary>
-		public static string ChordMapping(string chord, bool useAisInsteadOfBb = false)
+		public static string ChordMapping(string chord, bool useAisInsteadOfBb = false, bool useHInsteadOfB = false)
 		{
 			string transposedChord = "";
 			if (chord.ToLower().StartsWith("db"))
-				transposedChord = chord.ToLower().Replace("db", "C#");
+				transposedChord = "C#" + chord.Substring(2);
 			else if (chord.ToLower().StartsWith("des"))
-				transposedChord = chord.ToLower().Replace("des", "C#");
+				transposedChord = "C#" + chord.Substring(3);
 			else if (chord.ToLower().StartsWith("eb"))
-				transposedChord = chord.ToLower().Replace("eb", "D#");
-			else if (chord.ToLower().StartsWith("es"))
-				transposedChord = chord.ToLower().Replace("es", "D#");
+				transposedChord = "D#" + chord.Substring(2);
+			else if (chord.ToLower().StartsWith("es") && !chord.ToLower().StartsWith("esus"))
+				transposedChord = "D#" + chord.Substring(2);
 			else if (chord.ToLower().StartsWith("gb"))
-				transposedChord = chord.ToLower().Replace("gb", "F#");
+				transposedChord = "F#" + chord.Substring(2);
 			else if (chord.ToLower().StartsWith("ges"))
-				transposedChord = chord.ToLower().Replace("ges", "F#");
+				transposedChord = "F#" + chord.Substring(3);
 			else if (chord.ToLower().StartsWith("ab"))
-				transposedChord = chord.ToLower().Replace("ab", "G#");
-			else if (chord.ToLower().StartsWith("as"))
-				transposedChord = chord.ToLower().Replace("as", "G#");
+				transposedChord = "G#" + chord.Substring(2);
+			else if (chord.ToLower().StartsWith("as") && !chord.ToLower().StartsWith("asus"))
+				transposedChord = "G#" + chord.Substring(2);
 			else if (chord.ToLower().StartsWith("bb"))
-				transposedChord = chord.ToLower().Replace("bb", useAisInsteadOfBb == true ? "A#" : "Bb");
-			else if (chord.ToLower().StartsWith("b"))
-				transposedChord = chord.ToLower().Replace("b", useAisInsteadOfBb == true ? "A#" : "Bb");
+				transposedChord = (useAisInsteadOfBb == true ? "A#" : "Bb") + chord.Substring(2);
+			else if (useHInsteadOfB && chord.ToLower().StartsWith("b"))
+				transposedChord = (useAisInsteadOfBb == true ? "A#" : "Bb") + chord.Substring(1);
 			else
 				transposedChord = chord;
 
@@ -224,10 +223,13 @@ namespace SongTextBook.Helpers
 			if (chord == null)
 				return "";
 
-			// FindIndex gives -1 when the chord is not in the list, so an unknown chord still
-			// lands on an index near the start. With transpose 0 that is -1, which the wrap below
-			// turns into 11, the last chord in the list.
-			int currentPos = chordsList.FindIndex(c => c == chord) + transpose;
+			// The root is the longest key in the list that the chord begins with, and the rest,
+			// such as "7", "m7" or "sus4", stays. A text with no key at its start, or more than a
+			// chord's suffix after it, is no chord and stays as it is.
+			var root = chordsList.Where(c => chord.StartsWith(c)).OrderByDescending(c => c.Length).FirstOrDefault();
+			if (root == null || !Regex.IsMatch(chord.Substring(root.Length), @"^(maj|min|dim|aug|sus|add|m|M|[0-9#b+()-])*$"))
+				return chord;
+			int currentPos = chordsList.IndexOf(root) + transpose;
 			// A single wrap of 12 keeps the index in range only while transpose stays between -12
 			// and 12 and the list has exactly 12 entries. With withEmpty lists of 13 entries the
 			// positions shift by one. Example: "A" at 9, transpose +5 gives 14, then 14 - 12 = 2,
@@ -237,7 +239,7 @@ namespace SongTextBook.Helpers
 			else if (currentPos > 11)
 				currentPos -= 12;
 
-			return chordsList[currentPos];
+			return chordsList[currentPos] + chord.Substring(root.Length);
 		}
 
 		public static string UpperText(string songText)
@@ -326,17 +328,13 @@ namespace SongTextBook.Helpers
 										string txt = part.Split(']')[1];
 										// Flat and German spellings are first rewritten to sharps,
 										// so the lookup below only has to match the sharp names
-										// held in the lists from GetChords and GetChordsInMol.
-										chord = Common.ChordMapping(chord, useAisInsteadOfBb);
+										// held in the list from GetChords. A bass note after "/"
+										// is rewritten and moved as a chord of its own.
+										chord = string.Join("/", chord.Split('/').Select(c => Common.ChordMapping(c, useAisInsteadOfBb, useHInsteadOfB)));
 										if (!string.IsNullOrEmpty(chord.Trim()))
 										{
 											var chordsList = GetChords(useAisInsteadOfBb, useHInsteadOfB, false);
-											// A chord ending in "m" is looked up in the minor
-											// list; any other suffix, such as "7" or "sus4",
-											// matches neither list.
-											if (chord.Trim().EndsWith("m"))
-												chordsList = GetChordsInMol(useAisInsteadOfBb, useHInsteadOfB, false);
-											txtPart += "[" + Common.GetTransposedKey(chord, transposeTo, chordsList) + "]" + txt;
+											txtPart += "[" + string.Join("/", chord.Split('/').Select(c => Common.GetTransposedKey(c, transposeTo, chordsList))) + "]" + txt;
 										}
 										else
 											txtPart += txt;

@@ -172,8 +172,8 @@ namespace SongTextBook.Services
                                                           .Replace(Environment.NewLine, "")
                                                           .Replace("\r", "")
                                                           .TrimStart();
-                                    // Set names are split on ','.
-                                    song.SetNames = setNamesString.Split(',').ToList();
+                                    // Set names are split on ';', as export joins them.
+                                    song.SetNames = setNamesString.Split(';').ToList();
                                 }
                                 catch (Exception e)
                                 {

@@ -72,7 +72,7 @@ namespace SongTextBook.ViewModels
         }
         public override bool IsModal => true;
         public override bool ShowContentInScrollView => false;
-        string currentSelectedPath = "";
+        string currentSelectedPath = "/";
         string virtualDropBoxFolder = "";
         public ExportDropBoxViewModel(INavigationService navigationService) 
             : base(navigationService)
@@ -96,10 +96,11 @@ namespace SongTextBook.ViewModels
             if (result.Ok)
             {
                 // A new folder exists only as a path here; it is created in Dropbox when the first
-                // file is written under it.
+                // file is written under it. It goes under the folder shown.
+                var shownFolder = currentSelectedPath.Remove(currentSelectedPath.Length - virtualDropBoxFolder.Length).TrimEnd('/');
                 virtualDropBoxFolder = virtualDropBoxFolder + "/" + result.Value + "/";
-                _backPath = SelectedExportFolderItem?.MetaData?.PathDisplay + virtualDropBoxFolder;
-                currentSelectedPath = (SelectedExportFolderItem?.MetaData?.PathDisplay) + virtualDropBoxFolder;
+                _backPath = shownFolder + virtualDropBoxFolder;
+                currentSelectedPath = shownFolder + virtualDropBoxFolder;
                 IsEmptyFolderVisible = true;
                 ExportFolderList.Clear();
                 RaisePropertyChanged(nameof(IsEmptyFolderVisible));
@@ -169,15 +170,15 @@ namespace SongTextBook.ViewModels
                 _backPath = _backPath.Replace(virtualDropBoxFolder, "");
             }
             virtualDropBoxFolder = "";
-            var _allPaths = _backPath.Split('/');
+            var _allPaths = _backPath.TrimEnd('/').Split('/');
             if (_allPaths.Length > 0)
             {
-                // Opens the second-to-last segment as a top-level path, e.g. "/a/b" splits into
-                // "", "a", "b" and opens "/a"; deeper folders go to a root path.
+                // Opens the parent folder, e.g. "/a/b/c" splits into "", "a", "b", "c" and opens
+                // "/a/b"; "/a" opens the top folder.
                 var goBackPath = _allPaths.Length - 2;
                 if (goBackPath >= 0)
                 {
-                    OpenFolder($"/{_allPaths[goBackPath]}");
+                    OpenFolder("/" + string.Join("/", _allPaths.Skip(1).Take(goBackPath)));
                 }
             }
         }

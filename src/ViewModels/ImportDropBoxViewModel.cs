@@ -362,7 +362,9 @@ namespace SongTextBook.ViewModels
 
                     Stream tmp = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
 
-                    await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    if (song != null)
+                        importedSongs.Add(song);
                     file.IsDownloaded = true;
                     // The count is shown against the full list size, so entries that are skipped
                     // still count in the total; for example "(3 / 12)".

@@ -299,7 +299,9 @@ namespace SongTextBook.ViewModels
                     // The stream comes straight from the service by item id.
                     var tmp = await MicrosoftService.GetFile(file.Id);
 
-                    await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    if (song != null)
+                        importedSongs.Add(song);
                     file.IsDownloaded = true;
                     CountImportingSongs = "(" + (++imported) + " / " + ImportFileList.Count + ")";
 

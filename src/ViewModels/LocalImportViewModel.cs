@@ -335,20 +335,18 @@ namespace SongTextBook.ViewModels
                     // refresh still run for the songs imported before it.
                     if (_cancellationImportToken.IsCancellationRequested)
                         break;
-                    // In the light edition the batch stops once the number of files attempted this
-                    // run reaches LittleMaxSongs. Songs already in the store are not added to this
-                    // count, only checked once before the loop.
-                    if (AppInfo.IsLittleApp && imported >= Common.LittleMaxSongs )
+                    // In the light edition the batch stops once the files attempted this run and
+                    // the songs stored before it reach LittleMaxSongs.
+                    if (AppInfo.IsLittleApp && imported + allSongs.Count() >= Common.LittleMaxSongs )
                     {
                         ShowInfo(LittleVersionInfo, ToastPosition.Bottom, "info.png");
                         break;
                     }
-                    // The counter goes up before the import, so a file that throws still counts
-                    // toward the progress text and the light-edition limit.
-                    imported++;
+                    // The counter goes up after the import, so an entry that throws, such as a
+                    // folder, counts toward neither the progress text nor the light-edition limit.
                     await ImportSong(file, _cancellationImportToken.Token);
                     file.IsDownloaded = true;
-                    CountImportingSongs = $"({imported} / {ImportFileList.Count})";
+                    CountImportingSongs = $"({++imported} / {ImportFileList.Count})";
                 }
                 catch (Exception)
                 {

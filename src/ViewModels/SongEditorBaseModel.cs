@@ -103,7 +103,9 @@ namespace SongTextBook.ViewModels
                 _isMol = value;
                 if (CurrentUserSettings == null) return;
                 // Minor mode swaps the chord list and appends "m" to the selected chord, for
-                // example "A" becomes "Am". A chord that already ends in m is left alone.
+                // example "A" becomes "Am". A chord that already ends in m is left alone. The
+                // chord is kept first, as the swap clears the picker's choice.
+                var chord = SelectedChord;
                 if (_isMol)
                 {
                     Chords = Common.GetChordsInMol(CurrentUserSettings.UseAisInsteadOfBb, CurrentUserSettings.UseHInsteadOfB, true);
@@ -113,10 +115,11 @@ namespace SongTextBook.ViewModels
                     Chords = Common.GetChords(CurrentUserSettings.UseAisInsteadOfBb, CurrentUserSettings.UseHInsteadOfB, true);
                 }
                 
-                if (_isMol && !string.IsNullOrEmpty(SelectedChord) && !SelectedChord.EndsWith("m"))
+                if (_isMol && !string.IsNullOrEmpty(chord) && !chord.EndsWith("m"))
                 {
-                    SelectedChord = SelectedChord + "m";
+                    chord = chord + "m";
                 }
+                SelectedChord = chord;
 
                 RaisePropertyChanged(nameof(IsMol));
                 RaisePropertyChanged(nameof(Chords));
@@ -508,12 +511,13 @@ namespace SongTextBook.ViewModels
                 SelectedFilePath = folder.Path + "//" + SelectedFileName;
                 LoadCtrlViewer(CurrentSong.Format);
             }
-            // A key ending in m switches the view to minor mode, which reloads the chord list.
-            SelectedChord = ChordKey;
+            // A key ending in m switches the view to minor mode, which reloads the chord list,
+            // before the key is chosen from it.
             if (!string.IsNullOrEmpty(ChordKey) && ChordKey.EndsWith("m"))
             {
                 IsMol = true;
             }
+            SelectedChord = CurrentSong.ChordKey;
             RaiseAllPropertiesChanged();
 
         }
@@ -531,7 +535,8 @@ namespace SongTextBook.ViewModels
             try
             {
                 // Limited edition: a new song is refused once 10 songs exist. Edits are always
-                // allowed.
+                // allowed. The checks use the songs stored by now.
+                AllSongs = await SongDataStore.LoadAllAsync();
                 if (!IsEditMode && AppInfo.IsLittleApp && AllSongs.Count >= 10)
                 {
                     ShowInfo(LittleVersionInfo, ToastPosition.Bottom, "info.png");
@@ -594,6 +599,8 @@ namespace SongTextBook.ViewModels
                 else
                 {
                     await SongDataStore.InsertAsync(CurrentSong);
+                    // The song is stored now, so a further save on this page updates it.
+                    IsEditMode = true;
                 }
                 ShowInfo(SavedTxt, ToastPosition.Bottom, "info.png");
                 EventAggregator.GetEvent<ReloadSongListEvent>().Publish();

@@ -137,11 +137,16 @@ namespace Dropbox.Api.Files
             }
         }
 
-        /// <summary>The local path of a Dropbox path, matching each segment without case.</summary>
+        /// <summary>
+        /// The local path of a Dropbox path, matching each segment without case. As Dropbox does,
+        /// it refuses a path that is not "" and does not begin with "/", and "/" for the top.
+        /// </summary>
         static string Local(string dropboxPath)
         {
+            if (dropboxPath == null || dropboxPath == "/" || (dropboxPath != "" && !dropboxPath.StartsWith("/")))
+                throw new ArgumentException("path/malformed_path/: " + dropboxPath);
             var local = Root;
-            foreach (var segment in (dropboxPath ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var segment in dropboxPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var match = Directory.Exists(local)
                     ? Directory.GetFileSystemEntries(local).FirstOrDefault(e => string.Equals(Path.GetFileName(e), segment, StringComparison.OrdinalIgnoreCase))

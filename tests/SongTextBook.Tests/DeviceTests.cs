@@ -53,9 +53,10 @@ namespace SongTextBook.Tests
         }
 
         [Fact]
-        public async Task AFolderIsBrowsedAndAllItsSongsImportedWithTheirBooks()
+        public async Task AFolderIsBrowsedAndItsSongsImportedWithTheirBooksUpToTheFreeLimit()
         {
             using var app = new TestApp();
+            await app.StoreSongs(Enumerable.Range(1, 8).Select(i => "Stored " + i).ToArray());
             var folder = Path.Combine(Documents(app), "Songs");
             Directory.CreateDirectory(Path.Combine(folder, "More"));
             File.WriteAllText(Path.Combine(folder, "a.txt"), "{title:Amazing Grace}\n{book:Worship}\n[G]Amazing grace\n");
@@ -77,9 +78,11 @@ namespace SongTextBook.Tests
 
             Dialogs.Answers.Enqueue(true);
             app.ExpectDialog(vm.DoneTxt, () => app.Do(() => vm.DownloadAllCommand.Execute(null)));
+            Assert.Contains(Dialogs.Shown, d => d.Contains(vm.LittleVersionInfo));
 
             var songs = await app.Resolve<ISongDataStore>().LoadAllAsync();
-            Assert.Equal(new[] { "Amazing Grace", "Be Thou My Vision", "Come Thou Fount" }, songs.Select(s => s.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Amazing Grace", "Be Thou My Vision" }, songs.Select(s => s.Name).Where(n => !n.StartsWith("Stored")).OrderBy(n => n));
+            Assert.Equal(10, songs.Count);
             var worship = await app.Resolve<IBookDataStore>().LoadFromNameAsync("Worship");
             Assert.Equal(new[] { songs.Single(s => s.Name == "Amazing Grace").Id }, worship.SongsId);
         }

@@ -18,8 +18,8 @@ namespace SongTextBook.Tests
         {
             using var app = new TestApp();
             Directory.CreateDirectory(Path.Combine(Account(app), "Hymns", "Old"));
-            File.WriteAllText(Path.Combine(Account(app), "a.txt"), "{title:Amazing Grace}\n{book:Worship}\n[G]Amazing grace\n");
-            File.WriteAllText(Path.Combine(Account(app), "b.chopro"), "{title:Be Thou My Vision}\n[D]Be thou\n");
+            File.WriteAllText(Path.Combine(Account(app), "a.txt"), "{title:Amazing Grace}\n{book:Worship}\n{set:Friday;Saturday}\n[G]Amazing grace\n");
+            File.WriteAllText(Path.Combine(Account(app), "b.chopro"), "{title:Be Thou My Vision}\n{book:Protest}\n{set:Quiet}\n[D]Be thou\n");
             File.WriteAllText(Path.Combine(Account(app), "Hymns", "c.cho"), "{title:Come Thou Fount}\n[C]Come\n");
             app.Tap("ImportView");
             app.WaitForPage("ImportView");
@@ -50,18 +50,27 @@ namespace SongTextBook.Tests
             var songs = app.Resolve<ISongDataStore>();
             Assert.Equal(new[] { "Amazing Grace" }, (await songs.LoadAllAsync()).Select(s => s.Name));
             Assert.NotNull(await app.Resolve<IBookDataStore>().LoadFromNameAsync("Worship"));
+            var sets = app.Resolve<ISongsSetDataStore>();
+            Assert.Equal(new[] { "Friday", "Saturday" }, (await sets.LoadAllAsync()).Select(s => s.Name));
 
             Dialogs.Answers.Enqueue(true);
             app.ExpectDialog(vm.DoneTxt, () => app.Do(() => vm.DownloadAllCommand.Execute(null)));
             Assert.Equal(new[] { "Amazing Grace", "Be Thou My Vision" }, (await songs.LoadAllAsync()).Select(s => s.Name).OrderBy(n => n));
+            await app.AssertBookAndSetHold("Protest", "Quiet", "Be Thou My Vision");
         }
 
         [Fact]
-        public async Task ExportSignsInAndWritesTheSelectedSongsIntoANewFolder()
+        public async Task ExportSignsInAndWritesTheSelectedSongsWithTheirSetsAtTheTopAndIntoANewFolder()
         {
             using var app = new TestApp();
-            await app.StoreSongs("Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
-            Directory.CreateDirectory(Path.Combine(Account(app), "Old"));
+            var songs = await app.StoreSongs("Amazing Grace", "Be Thou My Vision", "Come Thou Fount");
+            foreach (var name in new[] { "Friday", "Saturday" })
+            {
+                var set = new Model.SongsSet { Name = name };
+                set.AddSong(songs[0]);
+                await app.Resolve<ISongsSetDataStore>().InsertAsync(set);
+            }
+            Directory.CreateDirectory(Path.Combine(Account(app), "Shared", "Sub", "Deeper"));
             app.Tap("ExportView");
             app.WaitForPage("ExportView");
             var vm = app.Vm<ExportViewModel>();
@@ -69,17 +78,39 @@ namespace SongTextBook.Tests
 
             app.Tap(vm.DropBoxTxt);
             app.WaitFor(() => vm.IsLoggedToCloud && app.Current.GetType().Name == "ExportView", "the sign-in");
-            app.ExportSelected(vm, "Amazing Grace", "Come Thou Fount");
+            app.ExportSelected(vm, "Be Thou My Vision");
             app.WaitForPage("ExportDropBoxView");
             var export = app.Vm<ExportDropBoxViewModel>();
-            app.WaitFor(() => export.ExportFolderList.Any(f => f.Name == "Old"), "the account's folders");
+            app.WaitFor(() => export.ExportFolderList.Any(f => f.Name == "Shared"), "the account's folders");
+            app.ExpectDialog(export.ExportDoneTxt, () => app.Do(() => export.ExportSelectedCommand.Execute(null)));
+            Assert.True(File.Exists(Path.Combine(Account(app), "Be Thou My Vision.txt")));
+
+            var shown = app.Get(() => vm.SongsGrouped);
+            app.Do(() => export.CloseCommand.Execute(null));
+            app.WaitFor(() => app.Current.GetType().Name == "ExportView" && vm.SongsGrouped != shown, "the songs again");
+            app.ExportSelected(vm, "Amazing Grace", "Come Thou Fount");
+            app.WaitForPage("ExportDropBoxView");
+            export = app.Vm<ExportDropBoxViewModel>();
+            foreach (var folder in new[] { "Shared", "Sub", "Deeper" })
+            {
+                app.WaitFor(() => export.ExportFolderList.Any(f => f.Name == folder), "the folder " + folder);
+                app.Do(() => export.SelectedExportFolderItem = export.ExportFolderList.Single(f => f.Name == folder));
+            }
+            app.WaitFor(() => export.BackPath == "Shared/Sub/Deeper", "the inner folder");
+            foreach (var (back, inside) in new[] { ("Shared/Sub", "Deeper"), ("Shared", "Sub"), ("", "Shared") })
+            {
+                app.Do(() => export.GoBackToFolderCommand.Execute(null));
+                app.WaitFor(() => export.BackPath == back && export.ExportFolderList.Any(f => f.Name == inside), "the folder " + back);
+            }
 
             Dialogs.Answers.Enqueue("Backup");
             app.Do(() => export.AddNewFolderCommand.Execute(null));
             app.WaitFor(() => export.BackPath == "Backup/", "the new folder");
             app.ExpectDialog(export.ExportDoneTxt, () => app.Do(() => export.ExportSelectedCommand.Execute(null)));
 
-            Assert.Equal(new[] { "Amazing Grace.txt", "Come Thou Fount.txt" }, Directory.GetFiles(Path.Combine(Account(app), "Backup")).Select(Path.GetFileName).OrderBy(n => n));
+            var backup = Path.Combine(Account(app), "Backup");
+            Assert.Equal(new[] { "Amazing Grace.txt", "Come Thou Fount.txt" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Contains("{set:Friday;Saturday}", File.ReadAllText(Path.Combine(backup, "Amazing Grace.txt")));
         }
     }
 }

@@ -30,7 +30,7 @@ namespace SongTextBook.Tests
             var drive = Path.Combine(Path.GetTempPath(), "songtextbook-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(drive, "Hymns"));
             File.WriteAllText(Path.Combine(drive, "a.txt"), "{title:Amazing Grace}\n[G]Amazing grace\n");
-            File.WriteAllText(Path.Combine(drive, "b.chopro"), "{title:Be Thou My Vision}\n[D]Be thou\n");
+            File.WriteAllText(Path.Combine(drive, "b.chopro"), "{title:Be Thou My Vision}\n{book:Protest}\n{set:Quiet}\n[D]Be thou\n");
             File.WriteAllText(Path.Combine(drive, "Hymns", "c.cho"), "{title:Come Thou Fount}\n[C]Come\n");
             using var server = new OneDriveServer(drive);
             Environment.SetEnvironmentVariable("SONGTEXTBOOK_GRAPH_URL", server.BaseUrl);
@@ -58,6 +58,7 @@ namespace SongTextBook.Tests
                 Dialogs.Answers.Enqueue(true);
                 app.ExpectDialog(vm.DoneTxt, () => app.Do(() => vm.DownloadAllCommand.Execute(null)));
                 Assert.Equal(new[] { "Amazing Grace", "Be Thou My Vision" }, (await songs.LoadAllAsync()).Select(s => s.Name).OrderBy(n => n));
+                await app.AssertBookAndSetHold("Protest", "Quiet", "Be Thou My Vision");
             }
             finally
             {

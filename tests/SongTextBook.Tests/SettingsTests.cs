@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SongTextBook.Contracts;
 using SongTextBook.Controls;
@@ -49,7 +50,7 @@ namespace SongTextBook.Tests
         public async Task NotationSizesAndSliderColoursAreStoredAndUsed()
         {
             using var app = new TestApp();
-            var song = app.AddSong("Grace", "", "[A]Amazing grace");
+            var song = app.AddSong("Grace", "", "[A]Amazing [B]grace [H]how");
             var vm = OpenSettings(app);
             var chordPicker = app.Elements().OfType<MyColorPicker>().ElementAt(1);
             app.Do(() =>
@@ -77,7 +78,7 @@ namespace SongTextBook.Tests
             });
             var html = app.Get(() => ((HtmlWebViewSource)((WebView)home.ViewerCtrl).Source).Html);
             Assert.Contains("color:#FF0080;font-size:30px", html);
-            Assert.Contains("class=\"chord\">H<", html);
+            Assert.Equal(new[] { "H", "C", "C#" }, Regex.Matches(html, "class=\"chord\">([^<]*)<").Select(m => m.Groups[1].Value));
 
             app.Tap("NewSongView");
             app.WaitForPage("NewSongView");
@@ -104,13 +105,15 @@ namespace SongTextBook.Tests
             var vm = app.Vm<LicensesViewModel>();
             app.WaitFor(() => vm.WebViewerCtrl?.Content is WebView, "the licences");
             var browser = (WebView)vm.WebViewerCtrl.Content;
-            Assert.Contains("Xamarin.Forms - MIT License", app.Get(() => ((HtmlWebViewSource)browser.Source).Html));
+            var html = app.Get(() => ((HtmlWebViewSource)browser.Source).Html);
+            Assert.Contains("Xamarin.Forms - MIT License", html);
+            Assert.All(html.Split("<br />").Where(line => line.Contains("https://")), line => Assert.Matches("<a href=\"https://[^\"]+\">", line));
 
             string opened = null;
             HostPlatform.Output = text => opened ??= text;
             try
             {
-                var link = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource(), "https://www.sqlite.org");
+                var link = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource(), Regex.Match(html, "<a href=\"(https://www.sqlite.org)\"").Groups[1].Value);
                 app.Do(() => ((IWebViewController)browser).SendNavigating(link));
                 Assert.True(link.Cancel);
                 Assert.Equal("[open] https://www.sqlite.org/", opened);

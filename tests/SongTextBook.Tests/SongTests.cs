@@ -56,18 +56,20 @@ namespace SongTextBook.Tests
         public async Task APickedSongFileFillsTheForm()
         {
             using var app = new TestApp();
+            await app.Resolve<IUserSettingsDataStore>().InsertAsync(new UserSettings());
             var file = Path.Combine(app.Home, "grace.chopro");
-            File.WriteAllText(file, "{title:Amazing Grace}\n{artist:John Newton}\n{key:G}\n[G]Amazing [C]grace\n");
+            File.WriteAllText(file, "{title:Amazing Grace}\n{artist:John Newton}\n{key:F#m}\n[F#m]Amazing [C]grace\n");
             var vm = OpenNewSong(app);
 
             CrossFilePicker.NextFile = file;
             app.Do(() => vm.PickFileCommand.Execute(null));
             app.WaitFor(() => vm.Name == "Amazing Grace", "the picked song");
-            Assert.Equal(("John Newton", "G"), (vm.Artist, vm.ChordKey));
+            Assert.Equal(("John Newton", "F#m", true), (vm.Artist, vm.ChordKey, vm.IsMol));
             app.ExpectDialog(vm.SavedTxt, () => app.Do(() => vm.SaveCommand.Execute(null)));
 
             var song = await app.Resolve<ISongDataStore>().LoadFromNameAsync("Amazing Grace");
-            Assert.Contains("[G]Amazing [C]grace", song.SongText);
+            Assert.Contains("[F#m]Amazing [C]grace", song.SongText);
+            Assert.Equal("F#m", song.ChordKey);
         }
 
         [Fact]
@@ -117,26 +119,46 @@ namespace SongTextBook.Tests
         }
 
         [Fact]
-        public async Task TheFreeEditionRefusesTheEleventhSong()
+        public async Task TheFreeEditionRefusesTheEleventhSongAndASecondSaveUpdatesTheFirst()
         {
             using var app = new TestApp();
-            for (int i = 0; i < 10; i++)
-                await app.Resolve<ISongDataStore>().InsertAsync(new Song { Name = "Song " + i });
+            var store = app.Resolve<ISongDataStore>();
+            for (int i = 0; i < 9; i++)
+                await store.InsertAsync(new Song { Name = "Song " + i });
             var vm = OpenNewSong(app);
 
+            foreach (var name in new[] { "Ten", "Eleven" })
+                app.ExpectDialog(vm.SavedTxt, () => app.Do(() =>
+                {
+                    vm.Name = name;
+                    vm.SaveCommand.Execute(null);
+                }));
+            var all = await store.LoadAllAsync();
+            Assert.Equal(10, all.Count);
+            Assert.Contains(all, s => s.Name == "Eleven");
+
+            app.Do(() => vm.CloseCommand.Execute(null));
+            app.WaitForPage("HomeView");
+            vm = OpenNewSong(app);
             app.ExpectDialog(vm.LittleVersionInfo, () => app.Do(() =>
             {
-                vm.Name = "Eleventh";
+                vm.Name = "Twelve";
                 vm.SaveCommand.Execute(null);
             }));
-            Assert.Equal(10, await app.Resolve<ISongDataStore>().CountAllAsync());
+            Assert.Equal(10, await store.CountAllAsync());
         }
 
         [Fact]
         public async Task EditingASongUpdatesItsRow()
         {
             using var app = new TestApp();
-            var song = app.AddSong("Amazing Grace", "Newton", "[G]Amazing grace");
+            await app.Resolve<IUserSettingsDataStore>().InsertAsync(new UserSettings());
+            var song = app.AddSong("Amazing Grace", "Newton", "[G]Amazing grace", editor =>
+            {
+                editor.SelectedChord = "E";
+                editor.IsMol = true;
+            });
+            Assert.Equal("Em", (await app.Resolve<ISongDataStore>().LoadAllAsync()).Single().ChordKey);
             var home = app.Vm<HomeViewModel>();
             app.Do(() =>
             {
@@ -156,7 +178,7 @@ namespace SongTextBook.Tests
             app.WaitForPage("HomeView");
 
             var all = await app.Resolve<ISongDataStore>().LoadAllAsync();
-            Assert.Equal((song.Id, "John Newton"), (all.Single().Id, all.Single().Artist));
+            Assert.Equal((song.Id, "John Newton", "Em"), (all.Single().Id, all.Single().Artist, all.Single().ChordKey));
             app.WaitFor(() => home.SelectedSongArtist == "John Newton", "the edited song on Home");
         }
 

@@ -74,6 +74,14 @@ namespace SongTextBook.Tests
             return (await store.LoadAllAsync()).ToArray();
         }
 
+        /// <summary>Checks that the book and the set, made by an import, hold the song named so.</summary>
+        public async Task AssertBookAndSetHold(string book, string set, string song)
+        {
+            var id = (await Resolve<ISongDataStore>().LoadFromNameAsync(song)).Id;
+            Assert.Equal(new[] { id }, (await Resolve<IBookDataStore>().LoadFromNameAsync(book)).SongsId);
+            Assert.Equal(new[] { id }, (await Resolve<ISongsSetDataStore>().LoadFromNameAsync(set)).SongsId);
+        }
+
         /// <summary>Selects the named songs on ExportView and exports them to the destination chosen.</summary>
         public void ExportSelected(ExportViewModel vm, params string[] names) => Do(() =>
         {
@@ -83,8 +91,8 @@ namespace SongTextBook.Tests
             vm.ExportToCloudCommand.Execute(null);
         });
 
-        /// <summary>Types a song into NewSongView, opened from Home's menu, saves it and goes back to Home.</summary>
-        public Song AddSong(string name, string artist, string text)
+        /// <summary>Types a song into NewSongView, opened from Home's menu, fills in more if given, saves it and goes back to Home.</summary>
+        public Song AddSong(string name, string artist, string text, Action<NewSongViewModel> more = null)
         {
             Tap("NewSongView");
             WaitForPage("NewSongView");
@@ -95,6 +103,7 @@ namespace SongTextBook.Tests
                 vm.Name = name;
                 vm.Artist = artist;
                 vm.SongText = text;
+                more?.Invoke(vm);
                 vm.SaveCommand.Execute(null);
             }));
             Do(() => vm.CloseCommand.Execute(null));
