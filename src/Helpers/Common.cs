@@ -225,10 +225,10 @@ namespace SongTextBook.Helpers
 
 			// The root is the longest key in the list that the chord begins with, and the rest,
 			// such as "7", "m7" or "sus4", stays. A text with no key at its start, or more than a
-			// chord's suffix after it, is no chord and stays as it is.
+			// chord's suffix after it, is no chord and gives null.
 			var root = chordsList.Where(c => chord.StartsWith(c)).OrderByDescending(c => c.Length).FirstOrDefault();
 			if (root == null || !Regex.IsMatch(chord.Substring(root.Length), @"^(maj|min|dim|aug|sus|add|m|M|[0-9#b+()-])*$"))
-				return chord;
+				return null;
 			int currentPos = chordsList.IndexOf(root) + transpose;
 			// A single wrap of 12 keeps the index in range only while transpose stays between -12
 			// and 12 and the list has exactly 12 entries. With withEmpty lists of 13 entries the
@@ -326,15 +326,15 @@ namespace SongTextBook.Helpers
 									{
 										string chord = part.Split(']')[0];
 										string txt = part.Split(']')[1];
-										// Flat and German spellings are first rewritten to sharps,
-										// so the lookup below only has to match the sharp names
-										// held in the list from GetChords. A bass note after "/"
-										// is rewritten and moved as a chord of its own.
-										chord = string.Join("/", chord.Split('/').Select(c => Common.ChordMapping(c, useAisInsteadOfBb, useHInsteadOfB)));
 										if (!string.IsNullOrEmpty(chord.Trim()))
 										{
 											var chordsList = GetChords(useAisInsteadOfBb, useHInsteadOfB, false);
-											txtPart += "[" + string.Join("/", chord.Split('/').Select(c => Common.GetTransposedKey(c, transposeTo, chordsList))) + "]" + txt;
+											// Flat and German spellings are first rewritten to
+											// sharps, so the lookup only has to match the sharp
+											// names held in the list from GetChords. A bass note
+											// after "/" is moved as a chord of its own, and a text
+											// that is no chord stays as it was written.
+											txtPart += "[" + string.Join("/", chord.Split('/').Select(c => Common.GetTransposedKey(Common.ChordMapping(c, useAisInsteadOfBb, useHInsteadOfB), transposeTo, chordsList) ?? c)) + "]" + txt;
 										}
 										else
 											txtPart += txt;

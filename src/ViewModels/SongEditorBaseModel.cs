@@ -238,8 +238,6 @@ namespace SongTextBook.ViewModels
             await LoadUserDataAsync();
             // Without settings the chords fall back to the default notation (no A#, no H).
             Chords = Common.GetChords(CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false, true);
-            AllSongs = new List<Song>();
-            AllSongs = await SongDataStore.LoadAllAsync();
             if (parameters != null)
             {
                 // The indexer result is cast with as, so anything other than a Song gives a

@@ -112,9 +112,9 @@ namespace SongTextBook.Tests
         public void TransposingMovesEveryChordAndResetRestoresThem()
         {
             using var app = new TestApp();
-            var song = app.AddSong("Grace", "", "[C]Amazing [Bb]grace [G7]how [Dm7]sweet [Cmaj7]the [C/E]sound [B]that [Bm]saved [Asus4]a [Esus4]wretch [As]like [Es]me [Chorus]");
+            var song = app.AddSong("Grace", "", "[C]Amazing [Bb]grace [G7]how [Dm7]sweet [Cmaj7]the [C/E]sound [B]that [Bm]saved [Asus4]a [Esus4]wretch [As]like [Es]me [Chorus] [Esther]");
             var vm = app.Vm<HomeViewModel>();
-            var written = new[] { "C", "Bb", "G7", "Dm7", "Cmaj7", "C/E", "B", "Bm", "Asus4", "Esus4", "As", "Es", "Chorus" };
+            var written = new[] { "C", "Bb", "G7", "Dm7", "Cmaj7", "C/E", "B", "Bm", "Asus4", "Esus4", "As", "Es", "Chorus", "Esther" };
 
             app.Do(() => vm.SelectedSongItem = song);
             Assert.True(vm.HasChord);
@@ -124,13 +124,13 @@ namespace SongTextBook.Tests
                 vm.TransposeUpCommand.Execute(null);
                 vm.TransposeUpCommand.Execute(null);
             });
-            Assert.Equal(new[] { "D", "C", "A7", "Em7", "Dmaj7", "D/F#", "C#", "C#m", "Bsus4", "F#sus4", "Bb", "F", "Chorus" }, ShownChords(app, vm));
+            Assert.Equal(new[] { "D", "C", "A7", "Em7", "Dmaj7", "D/F#", "C#", "C#m", "Bsus4", "F#sus4", "Bb", "F", "Chorus", "Esther" }, ShownChords(app, vm));
             app.Do(() => vm.TransposeDownCommand.Execute(null));
-            Assert.Equal(new[] { "C#", "B", "G#7", "D#m7", "C#maj7", "C#/F", "C", "Cm", "Bbsus4", "Fsus4", "A", "E", "Chorus" }, ShownChords(app, vm));
+            Assert.Equal(new[] { "C#", "B", "G#7", "D#m7", "C#maj7", "C#/F", "C", "Cm", "Bbsus4", "Fsus4", "A", "E", "Chorus", "Esther" }, ShownChords(app, vm));
             app.Do(() => vm.ResetToOrgChordCommand.Execute(null));
             Assert.Equal(written, ShownChords(app, vm));
             app.Do(() => vm.TransposeDownCommand.Execute(null));
-            Assert.Equal(new[] { "B", "A", "F#7", "C#m7", "Bmaj7", "B/D#", "Bb", "Bbm", "G#sus4", "D#sus4", "G", "D", "Chorus" }, ShownChords(app, vm));
+            Assert.Equal(new[] { "B", "A", "F#7", "C#m7", "Bmaj7", "B/D#", "Bb", "Bbm", "G#sus4", "D#sus4", "G", "D", "Chorus", "Esther" }, ShownChords(app, vm));
         }
 
         [Fact]
