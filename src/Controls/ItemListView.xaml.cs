@@ -16,7 +16,7 @@ namespace SongTextBook.Controls
         /// </summary>
         public static readonly BindableProperty IsSongListLoadedProperty = BindableProperty.Create(nameof(IsSongListLoaded), typeof(bool), typeof(ItemListView), false, validateValue: ValidateValue);
 
-        public static readonly BindableProperty MainWidthValueProperty = BindableProperty.Create(nameof(MainWidthValue), typeof(int), typeof(ItemListView), 30);
+        public static readonly BindableProperty MainWidthValueProperty = BindableProperty.Create(nameof(MainWidthValue), typeof(int), typeof(ItemListView), 30, propertyChanged: (bindable, oldValue, newValue) => MainWidthValue(bindable, (int)newValue));
 
         public static readonly BindableProperty SelectedNaviClickedProperty = BindableProperty.Create(nameof(SelectedNaviClicked), typeof(bool), typeof(ItemListView), false, validateValue: ValidateValue);
 
@@ -50,7 +50,7 @@ namespace SongTextBook.Controls
 
         public View SongListFilterContent
         {
-            get => FilterContentView;
+            get => FilterContentView.Content;
             set { FilterContentView.Content = value; }
         }
 

@@ -12,9 +12,9 @@ namespace SongTextBook.Controls
     /// </summary>
     public class ListNavigation : ScrollView
     {
-        public static readonly BindableProperty SongListProperty = BindableProperty.Create("SongList", typeof(SongListView), typeof(ListNavigation), null, BindingMode.TwoWay, validateValue: ValidateValue, propertyChanged: null, propertyChanging: null, coerceValue: null, defaultValueCreator: null);
+        public static readonly BindableProperty SongListProperty = BindableProperty.Create("SongList", typeof(SongListView), typeof(ListNavigation), null, BindingMode.TwoWay, validateValue: null, propertyChanged: OnValueChanged, propertyChanging: null, coerceValue: null, defaultValueCreator: null);
 
-        public static readonly BindableProperty IsListVisibleProperty = BindableProperty.Create("IsListVisible", typeof(bool), typeof(ListNavigation), false, BindingMode.TwoWay, validateValue: ValidateValue, propertyChanged: null, propertyChanging: null, coerceValue: null, defaultValueCreator: null);
+        public static readonly BindableProperty IsListVisibleProperty = BindableProperty.Create("IsListVisible", typeof(bool), typeof(ListNavigation), false, BindingMode.TwoWay, validateValue: null, propertyChanged: OnValueChanged, propertyChanging: null, coerceValue: null, defaultValueCreator: null);
 
         public static readonly BindableProperty IsGroupingProperty = BindableProperty.Create("IsGrouping", typeof(bool), typeof(ListNavigation), false, BindingMode.OneWay, validateValue: null, propertyChanged: null, propertyChanging: null, coerceValue: null, defaultValueCreator: null);
 
@@ -29,14 +29,12 @@ namespace SongTextBook.Controls
         public bool IsGrouping { get => (bool)GetValue(IsGroupingProperty); set => SetValue(IsGroupingProperty, value); }
 
         /// <summary>
-        /// Used as the validator so the bar is rebuilt whenever SongList or IsListVisible is set.
-        /// It always returns true, so no value is ever rejected, and it runs before the new value
-        /// is stored, so the rebuild sees the previous values.
+        /// Rebuilds the bar whenever SongList or IsListVisible changes, after the new value is
+        /// stored, so the rebuild sees it.
         /// </summary>
-        static bool ValidateValue(BindableObject bindable, object value)
+        static void OnValueChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ((ListNavigation)bindable).CreateNavigation();
-            return true;
         }
 
         void CreateNavigation()

@@ -49,7 +49,11 @@ namespace SongTextBook.Controls
               }
           );
 
-        public View ControlContainerRight { get; set; }
+        public View ControlContainerRight
+        {
+            get => (View)GetValue(ControlContainerRightProperty);
+            set => SetValue(ControlContainerRightProperty, value);
+        }
 
         public static readonly BindableProperty ControlContainerLeftProperty =
           BindableProperty.Create(nameof(ControlContainerLeft), typeof(View), typeof(MyCtrlContainer), default(View),
@@ -67,7 +71,11 @@ namespace SongTextBook.Controls
               }
           );
 
-        public View ControlContainerLeft { get; set; }
+        public View ControlContainerLeft
+        {
+            get => (View)GetValue(ControlContainerLeftProperty);
+            set => SetValue(ControlContainerLeftProperty, value);
+        }
 
         public static readonly BindableProperty ControlContainerSubProperty =
          BindableProperty.Create(nameof(ControlContainerSub), typeof(View), typeof(MyCtrlContainer), default(View),
@@ -89,7 +97,11 @@ namespace SongTextBook.Controls
              }
          );
 
-        public View ControlContainerSub { get; set; }
+        public View ControlContainerSub
+        {
+            get => (View)GetValue(ControlContainerSubProperty);
+            set => SetValue(ControlContainerSubProperty, value);
+        }
 
         /// <summary>
         /// The default matches the label's XAML TextColor, since the callback does not run for the
@@ -133,7 +145,7 @@ namespace SongTextBook.Controls
         }
 
         public static readonly BindableProperty LabelTextMarginProperty =
-          BindableProperty.Create(nameof(LabelTextMargin), typeof(Thickness), typeof(MyCtrlContainer), new Thickness(0), BindingMode.OneWayToSource, propertyChanged: (bindable, value, newValue) =>
+          BindableProperty.Create(nameof(LabelTextMargin), typeof(Thickness), typeof(MyCtrlContainer), new Thickness(0), BindingMode.OneWay, propertyChanged: (bindable, value, newValue) =>
              {
                  MyCtrlContainer Container = bindable as MyCtrlContainer;
 

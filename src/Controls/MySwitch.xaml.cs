@@ -41,7 +41,7 @@ namespace SongTextBook.Controls
 				sw.LabelCtrl.Margin = new Thickness(0);
 		});
 		
-		public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(MySwitch),true,BindingMode.OneWay, null, (bindable, value, newValue) => ((MySwitch)bindable).SwitchCtrl.IsToggled = ((bool)newValue));
+		public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(MySwitch),true,BindingMode.TwoWay, null, (bindable, value, newValue) => ((MySwitch)bindable).SwitchCtrl.IsToggled = ((bool)newValue));
 
 		public bool IsSplitterVisible
 		{

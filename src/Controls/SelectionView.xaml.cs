@@ -248,14 +248,14 @@ namespace SongTextBook.Controls
         private async void OpenSongList(bool open)
         {
             if (!open)
-                await SongListContainer.TranslateTo(-SongListContainer.Width + Splitter.Width, SongListContainer.Y, 150,
+                await SongListContainer.TranslateTo(-SongListContainer.Width + Splitter.Width, SongListContainer.TranslationY, 150,
                     Easing.SpringIn);
             SongListContainer.IsVisible = open;
             SwitchSongListContainer.Image = open ? "arrowleft.png" : "arrowright.png";
             // After hiding, the translation is reset to 0 instantly, so the next open shows the
             // panel in place.
             if (!SongListContainer.IsVisible)
-                await SongListContainer.TranslateTo(0, SongListContainer.Y, 0, Easing.SpringOut);
+                await SongListContainer.TranslateTo(0, 0, 0, Easing.SpringOut);
             // Set last, so IsCollapsed changes only after any closing animation has finished.
             IsCollapsed = !SongListContainer.IsVisible;
         }

@@ -365,7 +365,7 @@ namespace SongTextBook.Helpers
 		{
 			try
 			{
-				Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+				Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
 				Match match = regex.Match(emailaddress);
 				return match.Success;
 			}
@@ -483,7 +483,7 @@ namespace SongTextBook.Helpers
 			{
 				// The file is read from the documents folder, while SaveFile and DeleteFile work
 				// in the "ImportedFiles" folder under LocalStorage.
-				var folder = await ((await (await FileSystem.Current.LocalStorage
+				using var folder = await ((await (await FileSystem.Current.LocalStorage
 					.GetFolderAsync(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments))))			
 					.GetFileAsync(fileName)).OpenAsync(XamStorage.FileAccess.Read));
 
@@ -492,17 +492,16 @@ namespace SongTextBook.Helpers
 					string chordText = sr.ReadToEnd();
 					if (!string.IsNullOrEmpty(chordText))
 					{
-						// Splitting on each newline character on its own turns "\r\n" into an
-						// extra empty line. Lines with no brace are rebuilt with "\r" widened to
-						// "\r\n", and the directive lines are rebuilt with Environment.NewLine.
-						string[] allStrings = chordText?.Split(Environment.NewLine.ToCharArray());
+						// Lines are split on '\n' and each is rebuilt without its '\r' and with
+						// Environment.NewLine.
+						string[] allStrings = chordText?.Split('\n');
 						foreach (string line in allStrings)
 						{
 							if (line.StartsWith("{"))
 							{
 								// Metadata directives are left out of the body text. Chorus
 								// markers are changed to the app's own {CHORUS:} tags, and other
-								// brace lines are added without a newline after them.
+								// brace lines are kept as lines of their own.
 								if (!line.StartsWith("{title:") && !line.StartsWith("{artist:") && !line.StartsWith("{key:") && !line.StartsWith("{book:") && !line.StartsWith("{set:") && !line.StartsWith("{tempo:"))
 								{
 									if (line.StartsWith("{soc}"))
@@ -523,13 +522,13 @@ namespace SongTextBook.Helpers
 									}
 									else
 									{
-										txt += line;
+										txt += line.Replace("\r", "") + Environment.NewLine;
 									}
 								}
 							}
 							else
 							{
-								txt += line.Replace("\r", "\r\n");
+								txt += line.Replace("\r", "") + Environment.NewLine;
 							}
 						}
 					}

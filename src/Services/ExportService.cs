@@ -87,7 +87,7 @@ namespace SongTextBook.Services
             var songsFolder = await Common.GetSongsFolder();
             var songFile = await songsFolder.GetFileAsync(song.FileName).ConfigureAwait(true);
             // The whole file is read into memory.
-            var stream = await songFile.OpenAsync(FileAccess.ReadAndWrite).ConfigureAwait(true);
+            using var stream = await songFile.OpenAsync(FileAccess.ReadAndWrite).ConfigureAwait(true);
             return StreamExtensions.ToByteArray(stream);
         }
     }

@@ -57,9 +57,9 @@ namespace SongTextBook.Services
                 song.Format = format;
                 if (!string.IsNullOrEmpty(content))
                 {
-                    // Each character of Environment.NewLine is a separator. Where NewLine is "\n",
-                    // CRLF input leaves a trailing '\r' on each line, so every branch strips '\r'.
-                    var lines = content?.Split(Environment.NewLine.ToCharArray());
+                    // Lines are split on '\n'. CRLF input leaves a trailing '\r' on each line, so
+                    // every branch strips '\r'.
+                    var lines = content?.Split('\n');
                     foreach (var line in lines)
                     {
                         // Only a '{' at the very start of the line marks a tag or directive.
@@ -193,7 +193,7 @@ namespace SongTextBook.Services
                                 song.SongText += (line.Replace("{end_of_chorus}", Common.ChorusEnd).Replace("\r", "") + Environment.NewLine);
                             }
                             else {
-                                song.SongText += line;
+                                song.SongText += line.Replace("\r", "") + Environment.NewLine;
                             }
                         }
                         else

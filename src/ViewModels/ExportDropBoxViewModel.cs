@@ -98,7 +98,7 @@ namespace SongTextBook.ViewModels
                 // A new folder exists only as a path here; it is created in Dropbox when the first
                 // file is written under it. It goes under the folder shown.
                 var shownFolder = currentSelectedPath.Remove(currentSelectedPath.Length - virtualDropBoxFolder.Length).TrimEnd('/');
-                virtualDropBoxFolder = virtualDropBoxFolder + "/" + result.Value + "/";
+                virtualDropBoxFolder = virtualDropBoxFolder.TrimEnd('/') + "/" + result.Value + "/";
                 _backPath = shownFolder + virtualDropBoxFolder;
                 currentSelectedPath = shownFolder + virtualDropBoxFolder;
                 IsEmptyFolderVisible = true;
@@ -359,7 +359,7 @@ namespace SongTextBook.ViewModels
                 stream.Write(contentBytes, 0, contentBytes.Length);
             }
             // Blocks on .Result and reads the just-written file back to get the bytes to upload.
-            var fileStream = file.OpenAsync(XamStorage.FileAccess.ReadAndWrite).Result;
+            using var fileStream = file.OpenAsync(XamStorage.FileAccess.ReadAndWrite).Result;
             var _bytes = StreamExtensions.ToByteArray(fileStream);
             var dropBoxFilePath = $"{filePath}{fileName}";
             await DropBox.WriteFile(_bytes, dropBoxFilePath);

@@ -211,8 +211,7 @@ namespace SongTextBook.ViewModels
                     PathDisplay = item.PathDisplay,
                 };
 
-                // A file counts as imported when any stored song name contains its base name,
-                // ignoring case. That means "Love.txt" also matches a song named "Loveless".
+                // A file counts as imported when a stored song has its base name, ignoring case.
                 if (obj.IsFile && SongExist(obj))
                 {
                     obj.IsDownloaded = true;
@@ -264,7 +263,7 @@ namespace SongTextBook.ViewModels
         private bool SongExist(ImportFileInfo file)
         {
             var fileName = System.IO.Path.GetFileNameWithoutExtension(file.Name);
-            var song = AllSongs.FirstOrDefault(song => song.Name.ToLower().Contains(fileName.ToLower()));
+            var song = AllSongs.FirstOrDefault(song => song.Name.ToLower() == fileName.ToLower());
             return song!=null;
         }
         /// <summary>
@@ -283,10 +282,19 @@ namespace SongTextBook.ViewModels
             if (showLoadingDialog)
                 ShowLoadingDialog(subTitelInfo, cancellationImportToken);
 
-            // The whole file is read into memory before it is parsed.
-            Stream tmp = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
+            Song song = null;
+            try
+            {
+                // The whole file is read into memory before it is parsed.
+                Stream tmp = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
 
-            var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+            }
+            catch (Exception)
+            {
+                // A file that can't be read or imported ends below like one that gave no song.
+                ShowInfo(ErrorTxt, ToastPosition.Top, "info.png");
+            }
             if (song != null)
             {
                 importedSongs.Add(song);

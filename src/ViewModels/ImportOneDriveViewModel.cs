@@ -340,8 +340,17 @@ namespace SongTextBook.ViewModels
             if (showLoadingDialog)
                 ShowLoadingDialog(subTitelInfo, cancellationImportToken);
 
-            var tmp = await MicrosoftService.GetFile(file.Id);
-            var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+            Song song = null;
+            try
+            {
+                var tmp = await MicrosoftService.GetFile(file.Id);
+                song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+            }
+            catch (Exception)
+            {
+                // A file that can't be downloaded or imported ends below like one that gave no song.
+                ShowInfo(ErrorTxt, ToastPosition.Top, "info.png");
+            }
 
             if (song != null)
             {

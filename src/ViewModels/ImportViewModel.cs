@@ -125,6 +125,7 @@ namespace SongTextBook.ViewModels
             }
             catch (Exception)
             {
+                ShowInfo(ErrorTxt, ToastPosition.Bottom, "info.png");
             };
         }
 

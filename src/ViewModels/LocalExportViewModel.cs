@@ -382,6 +382,7 @@ namespace SongTextBook.ViewModels
                     if (aSong.IsSelected)
                     {
                         CountUploadingSongs = "(" + ++imported + " / " + SelectedSongs.Count + ")";
+                        RaisePropertyChanged(nameof(CountUploadingSongs));
 
                         var songJson = await Export.GetSongForExport(aSong, AllBooks, AllSets);
 

@@ -282,7 +282,20 @@ namespace SongTextBook.ViewModels
                 ShowLoadingDialog(subTitelInfo, _cancellationImportToken);
             }
 
-            await ImportSong(file, _cancellationImportToken.Token);
+            try
+            {
+                await ImportSong(file, _cancellationImportToken.Token);
+            }
+            catch (Exception)
+            {
+                // A file that can't be read or parsed closes the loading dialog and says so.
+                if (showLoadingDialog)
+                {
+                    HideLoadingDialog(null);
+                }
+                ShowInfo(ErrorTxt, ToastPosition.Bottom, "info.png");
+                return false;
+            }
             await UpdateBooks();
             await UpdateSongSets();
             IsBusy = false;
@@ -499,10 +512,10 @@ namespace SongTextBook.ViewModels
         {
             var fileName = Path.GetFileNameWithoutExtension(file.Name);
 
-            // This is a case-insensitive substring match, so a file "Amen.txt" counts as already
-            // imported when a song named "Great Amen" exists.
+            // The whole name is matched, ignoring case, so a file "Amen.txt" counts as already
+            // imported only when a song named "Amen" exists.
             var song = (from s in AllSongs
-                where s.Name.ToLower().Contains(fileName.ToLower())
+                where s.Name.ToLower() == fileName.ToLower()
                 select s).FirstOrDefault();
 
             return song != null;

@@ -126,7 +126,7 @@ namespace SongTextBook.ViewModels
             if (parameters != null)
             {
                 ExistedSet = parameters[ParameterKey] as SongsSet;
-                TitleText = ExistedSet?.Name;
+                TitleText = ExistedSet?.Name ?? TitleText;
                 isEditMode = ExistedSet != null;
             }
             LoadSongs();
@@ -147,8 +147,8 @@ namespace SongTextBook.ViewModels
         /// <summary>
         /// A name and at least one song are required. The free-version limit and the duplicate-name
         /// check apply only outside edit mode. An existing set is cleared and refilled in SetSongs
-        /// order, so the stored order matches the list. Any exception returns false with no
-        /// message.
+        /// order, so the stored order matches the list. Any exception shows an error and returns
+        /// false.
         /// </summary>
         private async Task<bool> OnSave()
         {
@@ -188,11 +188,14 @@ namespace SongTextBook.ViewModels
                     foreach (var song in SetSongs)
                         aNew.AddSong(song);
                     await SongsSetDataStore.InsertAsync(aNew);
+                    // The set is stored now, so a further save on this page updates it.
+                    ExistedSet = aNew;
                 }
 
                 return true;
             }catch(Exception e)
             {
+                UserDialogs.Alert(AppResources.Error);
                 return false;
             }
         }
@@ -223,7 +226,7 @@ namespace SongTextBook.ViewModels
             }
             catch (Exception e)
             {
-
+                UserDialogs.Alert(AppResources.Error);
             }
         }
         /// <summary>

@@ -218,13 +218,13 @@ namespace SongTextBook.ViewModels
         }
 
         /// <summary>
-        /// Close only after the save finishes. CloseAsync runs even when SaveAsync returns false on
-        /// a bad email, so the screen closes without saving.
+        /// Close only after the save finishes. When SaveAsync returns false on a bad email, the
+        /// screen stays open with the edits.
         /// </summary>
         private async void SaveAndClose()
         {
-            await SaveAsync();
-            CloseAsync();
+            if (await SaveAsync())
+                CloseAsync();
         }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)

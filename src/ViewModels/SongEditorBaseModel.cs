@@ -305,7 +305,8 @@ namespace SongTextBook.ViewModels
                 // The one-second delay gives the loading dialog time to appear before the blocking
                 // read.
                 await Task.Delay(1000);
-                byte[] datas = Common.GetByte(photo.GetStream());
+                using var photoStream = photo.GetStream();
+                byte[] datas = Common.GetByte(photoStream);
 
                 // Tick-based file names keep each stored photo or import unique in the songs
                 // folder.
@@ -330,49 +331,57 @@ namespace SongTextBook.ViewModels
 
         private async void PickFileAsync()
         {
-            var fileData = await CrossFilePicker.Current.PickFile();
-
-            if (fileData == null)
-                return;
-
-            ShowLoadingDialog(AppResources.Loading);
-            await Task.Delay(1000);
-            var currentFormat = Common.GetSongFormat(fileData.FileName);
-            // Readable formats are parsed into a new Song and shown as text. Other formats are
-            // copied into the songs folder and shown in a viewer.
-            if (Common.IsReadableFile(currentFormat))
+            try
             {
-                using (var streamReader = new System.IO.StreamReader(fileData.GetStream()))
-                {
-                    CurrentSong = Import.GetSong(streamReader.ReadToEnd(), currentFormat);
-                    CurrentSong.Modified = DateTime.Now;
-                    OpenSong();
-                }
-            }
-            else
-            {
-                string fileName = DateTime.Now.Ticks.ToString() + "." + currentFormat.ToString();
+                var fileData = await CrossFilePicker.Current.PickFile();
 
-                // On Android only some binary formats are accepted. Others are rejected before
-                // anything is written.
-                if (Device.RuntimePlatform == DevicePlatform.Android.ToString() && !Common.IsAndroidAllowedFile(currentFormat))
-                {
-                    await Task.Delay(1000);
-                    HideLoadingDialog();
-                    ShowInfo(AppResources.NotSuportedFormat, ToastPosition.Bottom, "info.png");
+                if (fileData == null)
                     return;
+
+                ShowLoadingDialog(AppResources.Loading);
+                await Task.Delay(1000);
+                var currentFormat = Common.GetSongFormat(fileData.FileName);
+                // Readable formats are parsed into a new Song and shown as text. Other formats are
+                // copied into the songs folder and shown in a viewer.
+                if (Common.IsReadableFile(currentFormat))
+                {
+                    using (var streamReader = new System.IO.StreamReader(fileData.GetStream()))
+                    {
+                        CurrentSong = Import.GetSong(streamReader.ReadToEnd(), currentFormat);
+                        CurrentSong.Modified = DateTime.Now;
+                        OpenSong();
+                    }
                 }
+                else
+                {
+                    string fileName = DateTime.Now.Ticks.ToString() + "." + currentFormat.ToString();
 
-                await Common.SaveFile(fileData.DataArray, fileName);
-                var folder = await Common.GetSongsFolder();
+                    // On Android only some binary formats are accepted. Others are rejected before
+                    // anything is written.
+                    if (Device.RuntimePlatform == DevicePlatform.Android.ToString() && !Common.IsAndroidAllowedFile(currentFormat))
+                    {
+                        await Task.Delay(1000);
+                        HideLoadingDialog();
+                        ShowInfo(AppResources.NotSuportedFormat, ToastPosition.Bottom, "info.png");
+                        return;
+                    }
 
-                SelectedFileName = fileName;
-                SelectedFilePath = folder.Path + "//" + fileName;
-                SongText = "";
-                IsDefaultFormat = false;
-                LoadCtrlViewer(currentFormat);
+                    await Common.SaveFile(fileData.DataArray, fileName);
+                    var folder = await Common.GetSongsFolder();
+
+                    SelectedFileName = fileName;
+                    SelectedFilePath = folder.Path + "//" + fileName;
+                    SongText = "";
+                    IsDefaultFormat = false;
+                    LoadCtrlViewer(currentFormat);
+                }
+                RaiseAllPropertiesChanged();
             }
-            RaiseAllPropertiesChanged();
+            catch (Exception ex)
+            {
+                ShowInfo(ex.Message, ToastPosition.Bottom, "info.png");
+            }
+            // Runs on the success path and after the catch.
             HideLoadingDialog();
         }
 
@@ -586,11 +595,13 @@ namespace SongTextBook.ViewModels
 
                 if (IsEditMode)
                 {
-                    // Switching an attached song back to text deletes its old file. The check runs
-                    // before the save, while CurrentSong still reports the old non-text format.
+                    // Switching an attached song back to text deletes its old file, and the song is
+                    // saved as text.
                     if (IsDefaultFormat && !CurrentSong.IsDefaultFormat())
                     {
                         await Common.DeleteFile(CurrentSong.FileName);
+                        CurrentSong.FileName = null;
+                        CurrentSong.Format = SongFormat.txt;
                     }
                     await SongDataStore.SaveOrUpdateAsync(CurrentSong);
                 }
@@ -600,6 +611,8 @@ namespace SongTextBook.ViewModels
                     // The song is stored now, so a further save on this page updates it.
                     IsEditMode = true;
                 }
+                // The stored text is the text shown now, so a later transpose starts from it.
+                _currentTranspose = 0;
                 ShowInfo(SavedTxt, ToastPosition.Bottom, "info.png");
                 EventAggregator.GetEvent<ReloadSongListEvent>().Publish();
             }
@@ -620,17 +633,19 @@ namespace SongTextBook.ViewModels
             {
                 // Wraps at +11 back to 0, so the offset stays within -11..11.
                 _currentTranspose = _currentTranspose == 11 ? _currentTranspose = 0 : _currentTranspose + 1;
-                // Each transpose starts from the saved text rather than the shown text, so steps
-                // don't compound. Unsaved edits are replaced by the stored text.
+                // A saved song is transposed from its saved text rather than the shown text, so
+                // steps don't compound. Unsaved edits are replaced by the stored text. A new song
+                // has no saved text, so its shown text moves one step.
                 var originalText = CurrentSong != null ? CurrentSong.SongText : SongText;
+                var step = CurrentSong != null ? _currentTranspose : 1;
                 string result = "";
-                if (_currentTranspose == 0)
+                if (step == 0)
                 {
                     result = originalText;
                 }
                 else
                 {
-                    result = Common.Transpose(originalText, _currentTranspose, CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false);
+                    result = Common.Transpose(originalText, step, CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false);
                 }
                 // An empty result is treated as a failed transpose. The offset has already moved
                 // by then.
@@ -656,14 +671,15 @@ namespace SongTextBook.ViewModels
                 // The mirror of TransposeUp: -11 wraps to 0.
                 _currentTranspose = _currentTranspose == -11 ? _currentTranspose = 0 : _currentTranspose - 1;
                 var originalText = CurrentSong != null ? CurrentSong.SongText : SongText;
+                var step = CurrentSong != null ? _currentTranspose : -1;
                 string result = "";
-                if (_currentTranspose == 0)
+                if (step == 0)
                 {
                     result = originalText;
                 }
                 else
                 {
-                    result = Common.Transpose(originalText, _currentTranspose, CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false);
+                    result = Common.Transpose(originalText, step, CurrentUserSettings?.UseAisInsteadOfBb ?? false, CurrentUserSettings?.UseHInsteadOfB ?? false);
                 }
 
                 if (string.IsNullOrEmpty(result))

@@ -40,8 +40,12 @@ namespace SongTextBook.Views
 
         private async void HideSongToolBar()
         {
-            SongToolBarTop.FadeTo(0, 200);
+            var fadeOut = SongToolBarTop.FadeTo(0, 200);
             ShowToolBarButton.FadeTo(1, 200);
+            // The faded toolbar is hidden so that it takes no taps, unless a new show cut the fade
+            // short.
+            if (!await fadeOut)
+                SongToolBarTop.IsVisible = false;
         }
         private async void ShowSongToolBar()
         {

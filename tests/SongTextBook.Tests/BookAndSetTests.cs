@@ -104,6 +104,7 @@ namespace SongTextBook.Tests
             app.Do(() => app.Vm<SetsViewModel>().CloseCommand.Execute(null));
             app.WaitForPage("HomeView");
             var home = app.Vm<HomeViewModel>();
+            app.WaitFor(() => home.HasSongs, "the songs on Home");
             app.Do(() => home.ShowSets.Execute(null));
             app.WaitFor(() => home.GroupedList.Count == 1, "the set on Home");
             app.Do(() => home.OpenGroupedSongsCommand.Execute(home.GroupedList[0]));

@@ -29,7 +29,7 @@ namespace SongTextBook.Tests
         {
             using var app = new TestApp();
             var chopro = Path.Combine(app.Home, "grace.chopro");
-            File.WriteAllText(chopro, "{title:Amazing Grace}\n{artist:John Newton}\n{key:G}\n[G]Amazing [C]grace\n");
+            File.WriteAllText(chopro, "{title:Amazing Grace}\n{artist:John Newton}\n{key:G}\n{comment: Verse}\n[G]Amazing [C]grace\n");
             var pdf = Path.Combine(app.Home, "Score.pdf");
             File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70 });
             var vm = OpenImport(app);
@@ -39,7 +39,7 @@ namespace SongTextBook.Tests
             app.ExpectDialog(vm.SavedTxt, () => app.Tap(vm.SelectFileTxt));
             var song = await songs.LoadFromNameAsync("Amazing Grace");
             Assert.Equal(("John Newton", "G", SongFormat.chopro), (song.Artist, song.ChordKey, song.Format));
-            Assert.Contains("[G]Amazing [C]grace", song.SongText);
+            Assert.Contains("{comment: Verse}\n[G]Amazing [C]grace", song.SongText);
 
             CrossFilePicker.NextFile = pdf;
             app.ExpectDialog(vm.SavedTxt, () => app.Tap(vm.SelectFileTxt));
@@ -50,6 +50,9 @@ namespace SongTextBook.Tests
             CrossFilePicker.NextFile = chopro;
             app.ExpectDialog(vm.SavedTxt, () => app.Tap(vm.SelectFileTxt));
             Assert.Equal(2, await songs.CountAllAsync());
+
+            CrossFilePicker.NextFile = Path.Combine(app.Home, "gone.chopro");
+            app.ExpectDialog(vm.ErrorTxt, () => app.Tap(vm.SelectFileTxt));
         }
 
         [Fact]
@@ -75,6 +78,8 @@ namespace SongTextBook.Tests
             app.WaitFor(() => vm.ImportFileList.Any(f => f.Name == "Songs"), "the documents folder again");
             app.Do(() => vm.SelectedItem = vm.ImportFileList.Single(f => f.Name == "Songs"));
             app.WaitFor(() => vm.ImportFileList.Count == 4, "the folder's entries");
+            File.Delete(Path.Combine(folder, "c.cho"));
+            app.ExpectDialog(vm.ErrorTxt, () => app.Do(() => vm.SelectedItem = vm.ImportFileList.Single(f => f.Name == "c.cho")));
 
             Dialogs.Answers.Enqueue(true);
             app.ExpectDialog(vm.DoneTxt, () => app.Do(() => vm.DownloadAllCommand.Execute(null)));

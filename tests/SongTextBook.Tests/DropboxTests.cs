@@ -33,10 +33,12 @@ namespace SongTextBook.Tests
 
             app.Do(() => vm.SelectedItem = vm.ImportFileList[0]);
             app.WaitFor(() => vm.ImportFileList.Count == 2 && vm.ImportFileList[1].Name == "c.cho", "the folder");
+            File.Delete(Path.Combine(Account(app), "Hymns", "c.cho"));
+            app.ExpectDialog(vm.ErrorTxt, () => app.Do(() => vm.SelectedItem = vm.ImportFileList[1]));
             app.Do(() => vm.SelectedItem = vm.ImportFileList[0]);
             app.WaitFor(() => vm.ImportFileList.Count == 0 && vm.BackPath == "Hymns/Old", "the inner folder");
             app.Do(() => vm.GoBackToFolderCommand.Execute(null));
-            app.WaitFor(() => vm.ImportFileList.Count == 2, "the folder again");
+            app.WaitFor(() => vm.ImportFileList.Count == 1, "the folder again");
             app.Do(() => vm.GoBackToFolderCommand.Execute(null));
             app.WaitFor(() => vm.ImportFileList.Count == 3, "the root again");
 
@@ -106,9 +108,12 @@ namespace SongTextBook.Tests
             Dialogs.Answers.Enqueue("Backup");
             app.Do(() => export.AddNewFolderCommand.Execute(null));
             app.WaitFor(() => export.BackPath == "Backup/", "the new folder");
+            Dialogs.Answers.Enqueue("2026");
+            app.Do(() => export.AddNewFolderCommand.Execute(null));
+            app.WaitFor(() => export.BackPath == "Backup/2026/", "the folder in the new folder");
             app.ExpectDialog(export.ExportDoneTxt, () => app.Do(() => export.ExportSelectedCommand.Execute(null)));
 
-            var backup = Path.Combine(Account(app), "Backup");
+            var backup = Path.Combine(Account(app), "Backup", "2026");
             Assert.Equal(new[] { "Amazing Grace.txt", "Come Thou Fount.txt" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Contains("{set:Friday;Saturday}", File.ReadAllText(Path.Combine(backup, "Amazing Grace.txt")));
         }

@@ -131,6 +131,11 @@ namespace SongTextBook.Tests
             Assert.Equal(written, ShownChords(app, vm));
             app.Do(() => vm.TransposeDownCommand.Execute(null));
             Assert.Equal(new[] { "B", "A", "F#7", "C#m7", "Bmaj7", "B/D#", "Bb", "Bbm", "G#sus4", "D#sus4", "G", "D", "Chorus", "Esther" }, ShownChords(app, vm));
+
+            var toolBar = app.Get(() => app.Current.FindByName<Grid>("SongToolBarTop"));
+            app.Do(() => ((IButtonController)app.Current.FindByName<Button>("ShowToolBarButton")).SendClicked());
+            Assert.True(app.Get(() => toolBar.IsVisible));
+            app.WaitFor(() => !toolBar.IsVisible, "the toolbar hidden again");
         }
 
         [Fact]

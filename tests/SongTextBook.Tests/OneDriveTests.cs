@@ -48,6 +48,8 @@ namespace SongTextBook.Tests
 
                 app.Do(() => vm.SelectedItem = vm.ImportFileList[0]);
                 app.WaitFor(() => vm.ImportFileList.Count == 1 && vm.ImportFileList[0].Name == "c.cho", "the folder");
+                File.Delete(Path.Combine(drive, "Hymns", "c.cho"));
+                app.ExpectDialog(vm.ErrorTxt, () => app.Do(() => vm.SelectedItem = vm.ImportFileList[0]));
                 app.Do(() => vm.GoBackToFolderCommand.Execute(null));
                 app.WaitFor(() => vm.ImportFileList.Count == 3, "the root again");
 

@@ -29,8 +29,16 @@ namespace SongTextBook.Tests
                 home = app.Home;
                 var vm = OpenSettings(app);
                 Assert.Equal(2, vm.Languages.Count);
+                app.ExpectDialog(Resources.AppResources.WrongEmailFormat, () => app.Do(() =>
+                {
+                    vm.UserEmail = "jan.novak";
+                    vm.SaveAndCloseCommand.Execute(null);
+                }));
+                HostPlatform.WaitIdle();
+                Assert.Equal("SettingsView", app.Current.GetType().Name);
                 app.Do(() =>
                 {
+                    vm.UserEmail = "";
                     vm.SelectedLanguage = vm.Languages[1];
                     vm.SaveAndCloseCommand.Execute(null);
                 });

@@ -41,6 +41,10 @@ namespace SongTextBook.Tests
                 vm.TransposeUpCommand.Execute(null);
             });
             Assert.Equal("[C#]AMAZING [B]GRACE", vm.SongText.TrimEnd());
+            app.Do(() => vm.TransposeUpCommand.Execute(null));
+            Assert.Equal("[D]AMAZING [C]GRACE", vm.SongText.TrimEnd());
+            app.Do(() => vm.TransposeDownCommand.Execute(null));
+            Assert.Equal("[C#]AMAZING [B]GRACE", vm.SongText.TrimEnd());
             app.Do(() => vm.DeleteCurrentFileCommand.Execute(null));
             Assert.Equal("", vm.SongText);
             app.ExpectDialog(vm.AddSongNameTxt, () => app.Do(() => vm.SaveCommand.Execute(null)));
@@ -61,6 +65,8 @@ namespace SongTextBook.Tests
             File.WriteAllText(file, "{title:Amazing Grace}\n{artist:John Newton}\n{key:F#m}\n[F#m]Amazing [C]grace\n");
             var vm = OpenNewSong(app);
 
+            CrossFilePicker.NextFile = Path.Combine(app.Home, "gone.chopro");
+            app.ExpectDialog("gone.chopro", () => app.Do(() => vm.PickFileCommand.Execute(null)));
             CrossFilePicker.NextFile = file;
             app.Do(() => vm.PickFileCommand.Execute(null));
             app.WaitFor(() => vm.Name == "Amazing Grace", "the picked song");
@@ -103,6 +109,21 @@ namespace SongTextBook.Tests
             app.WaitFor(() => home.ViewerCtrl is Controls.CustomWebView, "the attachment on Home");
             Assert.Equal(Path.Combine(ImportedFiles(app), song.FileName), ((Controls.CustomWebView)home.ViewerCtrl).Uri);
             Assert.False(home.HasChord);
+            app.Do(() => home.EditSongCommand.Execute(null));
+            app.WaitForPage("SongEditView");
+            var edit = app.Vm<SongEditViewModel>();
+            app.WaitFor(() => !edit.IsDefaultFormat, "the attachment in the editor");
+            app.ExpectDialog(edit.SavedTxt, () => app.Do(() =>
+            {
+                edit.DeleteCurrentFileCommand.Execute(null);
+                edit.SongText = "[C]Score";
+                edit.SaveCommand.Execute(null);
+            }));
+            var text = await app.Resolve<ISongDataStore>().LoadFromNameAsync("Score");
+            Assert.Equal((SongFormat.txt, true), (text.Format, text.IsDefaultFormat()));
+            Assert.False(File.Exists(Path.Combine(ImportedFiles(app), song.FileName)));
+            app.Do(() => edit.CloseCommand.Execute(null));
+            app.WaitForPage("HomeView");
             vm = OpenNewSong(app);
             CrossMedia.NextPhoto = photo;
             app.Do(() => vm.TakePhotoCommand.Execute(null));
@@ -174,6 +195,10 @@ namespace SongTextBook.Tests
                 vm.Artist = "John Newton";
                 vm.SaveCommand.Execute(null);
             }));
+            app.Do(() => vm.TransposeUpCommand.Execute(null));
+            app.ExpectDialog(vm.SavedTxt, () => app.Do(() => vm.SaveCommand.Execute(null)));
+            app.Do(() => vm.TransposeUpCommand.Execute(null));
+            Assert.Equal("[A]Amazing grace", vm.SongText.TrimEnd());
             app.Do(() => vm.CloseCommand.Execute(null));
             app.WaitForPage("HomeView");
 
