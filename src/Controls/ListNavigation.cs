@@ -47,7 +47,7 @@ namespace SongTextBook.Controls
                 HorizontalOptions = LayoutOptions.Center,
                 Orientation = StackOrientation.Vertical
             };
-            // IsGrouping is not validated, so changing it alone does not rebuild the bar.
+            // IsGrouping has no change callback, so changing it alone does not rebuild the bar.
             if (!IsGrouping) return;
             // Cast throws if any item in ItemsSource is not a Grouping<string, Song>.
             foreach (Grouping<string, Song> nav in SongList.ItemsSource.Cast<Grouping<string, Song>>())
