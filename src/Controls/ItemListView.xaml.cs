@@ -96,12 +96,6 @@ namespace SongTextBook.Controls
                 return;
             }
 
-            ListView listView = new ListView
-            {
-                VerticalOptions = LayoutOptions.Center,
-                HorizontalOptions = LayoutOptions.Center,
-            };
-
             // Keys are unique, so every group starting with a digit maps to one "#" entry pointing
             // at the first song of the first such group. Two groups with the same first letter
             // would make Add throw.

@@ -264,7 +264,7 @@ namespace SongTextBook.Helpers
 							// Splitting on '[' leaves each part as "chord]text" or plain text.
 							// Only the part after the first ']' is uppercased, so chord names keep
 							// their case.
-							string[] strChordPart = str.Split('[').ToList().ToArray();
+							string[] strChordPart = str.Split('[');
 							foreach (var part in strChordPart)
 							{
 								if (!string.IsNullOrEmpty(part))
@@ -317,7 +317,7 @@ namespace SongTextBook.Helpers
 						}
 						else
 						{
-							string[] strChordPart = str.Split('[').ToList().ToArray();
+							string[] strChordPart = str.Split('[');
 							foreach (var part in strChordPart)
 							{
 								if (!string.IsNullOrEmpty(part))

@@ -130,14 +130,13 @@ namespace SongTextBook.Services
                             {
                                 try
                                 {
-                                    var tempo = line.Replace("{", "")
-                                                    .Replace("}", "")
-                                                    .Replace("tempo:", "")
-                                                    .Replace(Environment.NewLine, "")
-                                                    .Replace("\r", "")
-                                                    .TrimStart();
                                     // Tempo is kept as text, not parsed as a number.
-                                    song.Tempo = tempo;
+                                    song.Tempo = line.Replace("{", "")
+                                                     .Replace("}", "")
+                                                     .Replace("tempo:", "")
+                                                     .Replace(Environment.NewLine, "")
+                                                     .Replace("\r", "")
+                                                     .TrimStart();
                                 }
                                 catch (Exception e)
                                 {
@@ -200,8 +199,7 @@ namespace SongTextBook.Services
                         {
                             // Plain text lines lose any '\r' and get the platform newline, so
                             // SongText ends up in one line-ending style.
-                            var songtext = line.Replace("\r", "") + Environment.NewLine;
-                            song.SongText += songtext;
+                            song.SongText += line.Replace("\r", "") + Environment.NewLine;
                         }
                     }
                 }

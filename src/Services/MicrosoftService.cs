@@ -79,10 +79,8 @@ namespace SongTextBook.Services
             {
                 try
                 {
-                    var _parentWindow = App.ParentWindow;
-
                     // The parent window is passed to MSAL for the interactive sign-in UI.
-                    var authResult = await publicClientApplication.AcquireTokenInteractive(Scopes).WithParentActivityOrWindow(_parentWindow).ExecuteAsync();
+                    var authResult = await publicClientApplication.AcquireTokenInteractive(Scopes).WithParentActivityOrWindow(App.ParentWindow).ExecuteAsync();
                     currentUser = await RefreshUserDataAsync(authResult?.AccessToken).ConfigureAwait(false);
                     currentUser.Token = authResult?.AccessToken;
                 }
@@ -193,7 +191,7 @@ namespace SongTextBook.Services
                 {
                     return null;
                 }
-                var f = new OneDriveFile
+                return new OneDriveFile
                 {
                     Id = file.Id,
                     Name = file.Name,
@@ -203,8 +201,6 @@ namespace SongTextBook.Services
                     ParentId = file.ParentReference?.Id,
                     ParentName = file.ParentReference != null ? file.ParentReference.Path == "/drive/root:" ? "root" : file.ParentReference.Name : ""
                 };
-
-                return f;
             }
             catch (Exception)
             {
@@ -219,10 +215,9 @@ namespace SongTextBook.Services
         {
             try
             {
-                var file = await graphClient.Me.Drive.Items[fileId]
-                                                        .Content
-                                                        .Request().GetAsync();
-                return file;
+                return await graphClient.Me.Drive.Items[fileId]
+                                                   .Content
+                                                   .Request().GetAsync();
             }
             catch (Exception)
             {

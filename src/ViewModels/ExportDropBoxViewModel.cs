@@ -316,7 +316,7 @@ namespace SongTextBook.ViewModels
                         var bytes = await Export.GetSongForExport(aSong, AllBooks, AllSets);
                         CurrentUploadingSong = aSong.Name;
                         RaisePropertyChanged(nameof(CurrentUploadingSong));
-                        var file = $"{aSong.Name}";
+                        var file = aSong.Name;
                         // Songs not in the default format keep their file's extension; others are
                         // written as .txt, e.g. "Song" becomes "Song.txt".
                         if (!aSong.IsDefaultFormat())

@@ -126,7 +126,7 @@ namespace SongTextBook.ViewModels
             if (DropBox.Logged() == true)
             {
                 AllSongs = await SongDataStore.LoadAllAsync();
-                var isLoaded = await LoadFileList();
+                await LoadFileList();
 
                 RaiseAllPropertiesChanged();
             }
@@ -311,8 +311,7 @@ namespace SongTextBook.ViewModels
                 // The cache is reloaded after each import so the next SongExist check and the next
                 // import both see the new song.
                 AllSongs = new List<Song>();
-                var tmpset = await SongDataStore.LoadAllAsync();
-                AllSongs = tmpset;
+                AllSongs = await SongDataStore.LoadAllAsync();
                 return true;
             }
             else
@@ -343,8 +342,7 @@ namespace SongTextBook.ViewModels
                 CancelText = Resources.AppResources.No
             };
             // A No answer aborts the whole import. Yes is stored as the override flag.
-            var anser = await UserDialogs.ConfirmAsync(question);
-            overrideExistingFiles = anser; // save override flag
+            overrideExistingFiles = await UserDialogs.ConfirmAsync(question);
 
             if (overrideExistingFiles == false)
                 return false;

@@ -131,7 +131,7 @@ namespace SongTextBook.ViewModels
             if (user != null)
             {
                 AllSongs = await SongDataStore.LoadAllAsync();
-                var isLoaded = await LoadFileList();
+                await LoadFileList();
 
                 RaiseAllPropertiesChanged();
             }
@@ -273,8 +273,7 @@ namespace SongTextBook.ViewModels
                 OkText = Resources.AppResources.Yes,
                 CancelText = Resources.AppResources.No
             };
-            var anser = await UserDialogs.ConfirmAsync(question);
-            overrideExistingFiles = anser;
+            overrideExistingFiles = await UserDialogs.ConfirmAsync(question);
 
             if (overrideExistingFiles == false)
                 return false;
@@ -366,8 +365,7 @@ namespace SongTextBook.ViewModels
                 // The cache is reloaded so the next existence check and the next import see the
                 // new song.
                 AllSongs = new List<Song>();
-                var tmpsongs2 = await SongDataStore.LoadAllAsync();
-                AllSongs = tmpsongs2;
+                AllSongs = await SongDataStore.LoadAllAsync();
                 return true;
             }
             else

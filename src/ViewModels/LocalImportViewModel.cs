@@ -380,8 +380,7 @@ namespace SongTextBook.ViewModels
         {
             // Copying into a new collection makes the view rebind, so it shows the changed
             // IsDownloaded values. ImportFileInfo may not raise change events itself.
-            var temp = ImportFileList.ToList();
-            ImportFileList = new ObservableCollection<ImportFileInfo>(temp);
+            ImportFileList = new ObservableCollection<ImportFileInfo>(ImportFileList.ToList());
             RaisePropertyChanged("ImportFileList");
         }
 
