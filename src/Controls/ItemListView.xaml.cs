@@ -85,7 +85,7 @@ namespace SongTextBook.Controls
 
         private void CreateNavigation()
         {
-            bool isSetNummberNaviButton = false;
+            bool isSetNumberNaviButton = false;
 
             // Expects the list container to be a StackLayout whose second child is the
             // SongListView. With any other layout the index stays unbuilt.
@@ -106,12 +106,12 @@ namespace SongTextBook.Controls
                 // Groups with a null or empty key get no index entry.
                 if (!string.IsNullOrEmpty(groupHeader.Key))
                 {
-                    if (IsKeyNummber(groupHeader.Key))
+                    if (IsKeyNumber(groupHeader.Key))
                     {
-                        if (!isSetNummberNaviButton)
+                        if (!isSetNumberNaviButton)
                         {
                             groupHeaderItems.Add("#", groupHeader[0]);
-                            isSetNummberNaviButton = true;
+                            isSetNumberNaviButton = true;
                         }
                     }
                     else
@@ -128,7 +128,7 @@ namespace SongTextBook.Controls
             NavSpliter.IsVisible = NavigatorContentView.IsVisible = songList.IsVisible;
         }
 
-        private bool IsKeyNummber(string key)
+        private bool IsKeyNumber(string key)
         {
             return key.StartsWith("0") || key.StartsWith("1") || key.StartsWith("2") ||
                    key.StartsWith("3") || key.StartsWith("4") || key.StartsWith("5") ||

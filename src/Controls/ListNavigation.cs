@@ -55,7 +55,7 @@ namespace SongTextBook.Controls
                 // Groups with a null or empty key get no button.
                 if (!string.IsNullOrEmpty(nav.Key))
                 {
-                    if (IsKeyNummber(nav.Key))
+                    if (IsKeyNumber(nav.Key))
                     {
                         // Only the first group whose key starts with a digit adds the "#" button;
                         // isNumerical stops any further ones.
@@ -102,7 +102,7 @@ namespace SongTextBook.Controls
             this.IsVisible = IsListVisible;
         }
 
-        bool IsKeyNummber(string key)
+        bool IsKeyNumber(string key)
         {
             // Only the first character is checked, so "7 Days" counts as a digit group and "Seven"
             // does not.

@@ -5,13 +5,13 @@ using Xamarin.Forms;
 namespace SongTextBook.Controls
 {
     /// <summary>
-    /// A letter button of the song index; a click runs ScrolToSongCommand with the group's first song.
+    /// A letter button of the song index; a click runs ScrollToSongCommand with the group's first song.
     /// </summary>
     public class SelectionButton : Button
     {
         public Song FirstSongInList { get; set; }
 
-        public ICommand ScrolToSongCommand { get; set; }
+        public ICommand ScrollToSongCommand { get; set; }
 
         public SelectionButton()
         {
@@ -20,7 +20,7 @@ namespace SongTextBook.Controls
             Clicked += (sender, e) =>
             {
                 SetSelected();
-                ScrolToSongCommand?.Execute(FirstSongInList);
+                ScrollToSongCommand?.Execute(FirstSongInList);
             };
         }
 

@@ -65,7 +65,7 @@ namespace SongTextBook.Controls
             set { SetValue(IsSongListLoadedProperty, value); }
         }
 
-        public bool OrentationChanged(double height, double width, bool isLandscape)
+        public bool OrientationChanged(double height, double width, bool isLandscape)
         {
             return true;
         }
@@ -172,7 +172,7 @@ namespace SongTextBook.Controls
                     continue;
                 // All digit-led groups share one "#" button, which targets the first song of the
                 // first digit group met.
-                if (IsKeyNummber(group.Key))
+                if (IsKeyNumber(group.Key))
                 {
                     if (!numberSet)
                     {
@@ -193,7 +193,7 @@ namespace SongTextBook.Controls
                     Text = keyValuePair.Key,
                     FirstSongInList = keyValuePair.Value,
                 };
-                selBt.ScrolToSongCommand = new Command(ScrollToSong);
+                selBt.ScrollToSongCommand = new Command(ScrollToSong);
                 NavContainer.Children.Add(selBt);
             }
         }
@@ -216,7 +216,7 @@ namespace SongTextBook.Controls
 
             foreach (SelectionButton selectionButton in NavContainer.Children)
             {
-                if (IsKeyNummber(song.AbcKey) && selectionButton.Text != "#")
+                if (IsKeyNumber(song.AbcKey) && selectionButton.Text != "#")
                     selectionButton.ResetBackgroundColor();
                 else if (song.AbcKey != selectionButton.Text)
                     selectionButton.ResetBackgroundColor();
@@ -228,7 +228,7 @@ namespace SongTextBook.Controls
         /// <summary>
         /// Only ASCII 0-9 count. An empty key gives false, and a null key throws.
         /// </summary>
-        private bool IsKeyNummber(string key)
+        private bool IsKeyNumber(string key)
         {
             return key.StartsWith("0") || key.StartsWith("1") || key.StartsWith("2") || key.StartsWith("3") ||
                    key.StartsWith("4") || key.StartsWith("5") || key.StartsWith("6") || key.StartsWith("7") ||

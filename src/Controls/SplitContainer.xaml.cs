@@ -8,8 +8,8 @@ namespace SongTextBook.Controls
     {
         public double Height { get; set; }
         public double Width { get; set; }
-        public static readonly BindableProperty MinLeftConentWidthProperty = BindableProperty.Create(nameof(MinLeftConentWidth), typeof(int), typeof(SplitContainer), default(int), BindingMode.TwoWay);
-        public int MinLeftConentWidth { get { return (int)base.GetValue(MinLeftConentWidthProperty); } set { base.SetValue(MinLeftConentWidthProperty, value); } }
+        public static readonly BindableProperty MinLeftContentWidthProperty = BindableProperty.Create(nameof(MinLeftContentWidth), typeof(int), typeof(SplitContainer), default(int), BindingMode.TwoWay);
+        public int MinLeftContentWidth { get { return (int)base.GetValue(MinLeftContentWidthProperty); } set { base.SetValue(MinLeftContentWidthProperty, value); } }
 
         public SplitContainer ()
 		{

@@ -170,15 +170,15 @@ namespace SongTextBook.ViewModels
                 _backPath = _backPath.Replace(virtualDropBoxFolder, "");
             }
             virtualDropBoxFolder = "";
-            var _allPaths = _backPath.TrimEnd('/').Split('/');
-            if (_allPaths.Length > 0)
+            var segments = _backPath.TrimEnd('/').Split('/');
+            if (segments.Length > 0)
             {
                 // Opens the parent folder, e.g. "/a/b/c" splits into "", "a", "b", "c" and opens
                 // "/a/b"; "/a" opens the top folder.
-                var goBackPath = _allPaths.Length - 2;
-                if (goBackPath >= 0)
+                var parentDepth = segments.Length - 2;
+                if (parentDepth >= 0)
                 {
-                    OpenFolder("/" + string.Join("/", _allPaths.Skip(1).Take(goBackPath)));
+                    OpenFolder("/" + string.Join("/", segments.Skip(1).Take(parentDepth)));
                 }
             }
         }
@@ -292,7 +292,7 @@ namespace SongTextBook.ViewModels
             exportfolder = await FileSystem.Current.LocalStorage.GetFolderAsync(ConnectionProvider.DocumentsPath);
             // ReplaceExisting clears any leftovers from an earlier export before writing.
             exportfolder = await exportfolder.CreateFolderAsync("Exports", CreationCollisionOption.ReplaceExisting);
-            var imported = 0;
+            var exported = 0;
             if (SelectedSongs != null && SelectedSongs.Count > 0)
             {
                 IsUploading = true;
@@ -309,10 +309,10 @@ namespace SongTextBook.ViewModels
                     }
                     if (aSong.IsSelected)
                     {
-                        imported++;
+                        exported++;
                         // The total is SelectedSongs.Count, which also counts unselected entries,
                         // so the counter may not reach the total.
-                        CountUploadingSongs = $"({imported} / {SelectedSongs.Count})";
+                        CountUploadingSongs = $"({exported} / {SelectedSongs.Count})";
                         var bytes = await Export.GetSongForExport(aSong, AllBooks, AllSets);
                         CurrentUploadingSong = aSong.Name;
                         RaisePropertyChanged(nameof(CurrentUploadingSong));
@@ -360,9 +360,9 @@ namespace SongTextBook.ViewModels
             }
             // Blocks on .Result and reads the just-written file back to get the bytes to upload.
             using var fileStream = file.OpenAsync(XamStorage.FileAccess.ReadAndWrite).Result;
-            var _bytes = StreamExtensions.ToByteArray(fileStream);
+            var bytes = StreamExtensions.ToByteArray(fileStream);
             var dropBoxFilePath = $"{filePath}{fileName}";
-            await DropBox.WriteFile(_bytes, dropBoxFilePath);
+            await DropBox.WriteFile(bytes, dropBoxFilePath);
             // Once a file is written the chosen folder exists in Dropbox, so the pending virtual
             // folder is reset.
             virtualDropBoxFolder = "";

@@ -202,7 +202,7 @@ namespace SongTextBook.ViewModels
 
             foreach (var item in files)
             {
-                var obj = new ImportFileInfo
+                var info = new ImportFileInfo
                 {
                     IsFolder = item.IsFolder,
                     IsFile = item.IsFile,
@@ -212,19 +212,19 @@ namespace SongTextBook.ViewModels
                 };
 
                 // A file counts as imported when a stored song has its base name, ignoring case.
-                if (obj.IsFile && SongExist(obj))
+                if (info.IsFile && SongExist(info))
                 {
-                    obj.IsDownloaded = true;
+                    info.IsDownloaded = true;
                 }
                 if (item.IsFolder)
                 {
-                    folList.Add(obj);
+                    folList.Add(info);
                 }
                 else
                 {
                     // Only file entries carry a client-modified time; folders keep the default.
-                    obj.Modified = item.AsFile.ClientModified;
-                    fileList.Add(obj);
+                    info.Modified = item.AsFile.ClientModified;
+                    fileList.Add(info);
                 }
             }
 
@@ -246,9 +246,9 @@ namespace SongTextBook.ViewModels
                 foreach (var item in fileList)
                 {
                     
-                    var fileExtention = System.IO.Path.GetExtension(item.Name);
+                    var fileExtension = System.IO.Path.GetExtension(item.Name);
                     // The dot is removed before the Android check, so ".txt" is tested as "txt".
-                    if (Device.RuntimePlatform != Device.Android || Helpers.Common.IsAndroidAllowedFile(fileExtention.Replace(".","")))
+                    if (Device.RuntimePlatform != Device.Android || Helpers.Common.IsAndroidAllowedFile(fileExtension.Replace(".","")))
                     {
                         ImportFileList.Add(item);
                     }
@@ -286,9 +286,9 @@ namespace SongTextBook.ViewModels
             try
             {
                 // The whole file is read into memory before it is parsed.
-                Stream tmp = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
+                Stream stream = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
 
-                song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                song = await ImportSong(file, stream, AllSongs, cancellationImportToken.Token);
             }
             catch (Exception)
             {
@@ -366,9 +366,9 @@ namespace SongTextBook.ViewModels
                         break;
                     }
 
-                    Stream tmp = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
+                    Stream stream = new MemoryStream(await DropBox.ReadFile(file.MetaData.PathLower));
 
-                    var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    var song = await ImportSong(file, stream, AllSongs, cancellationImportToken.Token);
                     if (song != null)
                         importedSongs.Add(song);
                     file.IsDownloaded = true;

@@ -188,7 +188,7 @@ namespace SongTextBook.ViewModels
 
             foreach (var item in items)
             {
-                var obj = new ImportFileInfo
+                var info = new ImportFileInfo
                 {
                     Id = item.Id,
                     IsFolder = item.IsFolder,
@@ -199,17 +199,17 @@ namespace SongTextBook.ViewModels
 
                 // Name matching is by containment, ignoring case, so similar names also count as
                 // already imported.
-                if (obj.IsFile && SongExist(obj))
+                if (info.IsFile && SongExist(info))
                 {
-                    obj.IsDownloaded = true;
+                    info.IsDownloaded = true;
                 }
                 if (item.IsFolder)
                 {
-                    folList.Add(obj);
+                    folList.Add(info);
                 }
                 else
                 {
-                    fileList.Add(obj);
+                    fileList.Add(info);
                 }
             }
             ImportFileList = new ObservableCollection<ImportFileInfo>();
@@ -226,8 +226,8 @@ namespace SongTextBook.ViewModels
                 fileList = fileList.OrderBy(f => f.Name).ToList();
                 foreach (var item in fileList)
                 {
-                    var fileExtention = System.IO.Path.GetExtension(item.Name).Replace(".", "");
-                    if (Device.RuntimePlatform != Device.Android || Helpers.Common.IsAndroidAllowedFile(fileExtention))
+                    var fileExtension = System.IO.Path.GetExtension(item.Name).Replace(".", "");
+                    if (Device.RuntimePlatform != Device.Android || Helpers.Common.IsAndroidAllowedFile(fileExtension))
                     {
                         ImportFileList.Add(item);
                     }
@@ -296,9 +296,9 @@ namespace SongTextBook.ViewModels
                         break;
                     }
                     // The stream comes straight from the service by item id.
-                    var tmp = await MicrosoftService.GetFile(file.Id);
+                    var stream = await MicrosoftService.GetFile(file.Id);
 
-                    var song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                    var song = await ImportSong(file, stream, AllSongs, cancellationImportToken.Token);
                     if (song != null)
                         importedSongs.Add(song);
                     file.IsDownloaded = true;
@@ -342,8 +342,8 @@ namespace SongTextBook.ViewModels
             Song song = null;
             try
             {
-                var tmp = await MicrosoftService.GetFile(file.Id);
-                song = await ImportSong(file, tmp, AllSongs, cancellationImportToken.Token);
+                var stream = await MicrosoftService.GetFile(file.Id);
+                song = await ImportSong(file, stream, AllSongs, cancellationImportToken.Token);
             }
             catch (Exception)
             {

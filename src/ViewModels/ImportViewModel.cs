@@ -210,7 +210,7 @@ namespace SongTextBook.ViewModels
                 
                 if(user != null)
                 {
-                    OpenOneDirveAsync(user);
+                    OpenOneDriveAsync(user);
                     return;
                 }
 
@@ -218,7 +218,7 @@ namespace SongTextBook.ViewModels
             }
         }
 
-        private async void OpenOneDirveAsync(MsLogedUser user)
+        private async void OpenOneDriveAsync(MsLogedUser user)
         {
             NavigationParameters navigationParameters = new NavigationParameters();
             navigationParameters.Add("loggeduser", user);

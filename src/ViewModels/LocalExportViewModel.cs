@@ -361,7 +361,7 @@ namespace SongTextBook.ViewModels
             // A new source is created for each export because a cancelled source stays cancelled.
             _cancellationExportToken = new CancellationTokenSource();
 
-            var imported = 0;
+            var exported = 0;
 
             if (SelectedSongs != null && SelectedSongs.Count > 0)
             {
@@ -381,15 +381,15 @@ namespace SongTextBook.ViewModels
                     // list. Example: 3 flagged out of 5 shows (1 / 5) to (3 / 5).
                     if (aSong.IsSelected)
                     {
-                        CountUploadingSongs = "(" + ++imported + " / " + SelectedSongs.Count + ")";
+                        CountUploadingSongs = "(" + ++exported + " / " + SelectedSongs.Count + ")";
                         RaisePropertyChanged(nameof(CountUploadingSongs));
 
-                        var songJson = await Export.GetSongForExport(aSong, AllBooks, AllSets);
+                        var songBytes = await Export.GetSongForExport(aSong, AllBooks, AllSets);
 
                         CurrentUploadingSong = aSong.Name;
                         RaisePropertyChanged(nameof(CurrentUploadingSong));
 
-                        await WriteFile(aSong, songJson);
+                        await WriteFile(aSong, songBytes);
                     }
                 }
 

@@ -251,8 +251,8 @@ namespace SongTextBook.ViewModels
         /// </summary>
         private void RefreshGroupedList()
         {
-            var songL = Common.GetSongList(SongsGrouped.ToList());
-            SongsGrouped = Common.GetObservableGroupedSongs(songL);
+            var songs = Common.GetSongList(SongsGrouped.ToList());
+            SongsGrouped = Common.GetObservableGroupedSongs(songs);
             RaisePropertyChanged(nameof(SongsGrouped));
         }
 

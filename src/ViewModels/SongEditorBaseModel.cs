@@ -202,7 +202,7 @@ namespace SongTextBook.ViewModels
 
         public List<Song> AllSongs { get; set; }
 
-        public bool CanDelte
+        public bool CanDelete
         {
             get
             {

@@ -124,7 +124,7 @@ namespace SongTextBook.Views
             // when width or height actually changes, and the third argument is true in landscape.
             if (width != this.width || height != this.height)
             {
-                SelectionViewCtrl.OrentationChanged(height, width, width > height);
+                SelectionViewCtrl.OrientationChanged(height, width, width > height);
 
                 this.width = width;
                 this.height = height;
