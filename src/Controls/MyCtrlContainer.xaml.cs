@@ -108,7 +108,7 @@ namespace SongTextBook.Controls
         /// default value.
         /// </summary>
         public static readonly BindableProperty LabelTextColorProperty =
-        BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(MyCtrlContainer), Color.FromHex("#4fbbff"),
+        BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(MyCtrlContainer), SongTextBook.Style.AppFontColor,
             BindingMode.TwoWay, propertyChanged: (bindable, value, newValue) =>
             {
                 MyCtrlContainer Container = bindable as MyCtrlContainer;

@@ -131,15 +131,15 @@ namespace SongTextBook.Controls
                                                                         });
 
         /// <summary>
-        /// The label starts with Style.AppFontColor rather than this default. This callback runs
+        /// The default is Style.AppFontColor, the colour the label starts with. This callback runs
         /// only when the value changes, so the caption colour changes only once TextColor is set to
-        /// something other than #4fbbff.
+        /// another colour.
         /// </summary>
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(
                                                                         nameof(TextColor),
                                                                         typeof(Color),
                                                                         typeof(MyImage),
-                                                                        Color.FromHex("#4fbbff"),
+                                                                        SongTextBook.Style.AppFontColor,
                                                                         BindingMode.TwoWay,
                                                                         null,
                                                                         (bindable, value, newValue) =>

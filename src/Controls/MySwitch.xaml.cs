@@ -16,7 +16,7 @@ namespace SongTextBook.Controls
 		/// The label keeps the constructor's colour until a colour different from this default is
 		/// set.
 		/// </summary>
-		public static readonly BindableProperty LabelTextColorProperty= BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(MySwitch), Color.FromHex("#4fbbff"), BindingMode.OneWay, null, (bindable, value, newValue) => ((MySwitch)bindable).LabelCtrl.TextColor = (Color)newValue);
+		public static readonly BindableProperty LabelTextColorProperty= BindableProperty.Create(nameof(LabelTextColor), typeof(Color), typeof(MySwitch), SongTextBook.Style.AppFontColor, BindingMode.OneWay, null, (bindable, value, newValue) => ((MySwitch)bindable).LabelCtrl.TextColor = (Color)newValue);
 		
 		public static readonly BindableProperty LabelTextProperty = BindableProperty.Create(nameof(LabelText), typeof(string), typeof(MySwitch),"", BindingMode.TwoWay, null, (bindable, value, newValue) =>
 		{

@@ -158,7 +158,7 @@ namespace SongTextBook.ViewModels
             // The last segment is dropped, so "/a/b/c" opens "/a/b" and a root path like "/a"
             // reopens "/", the root listing.
             var paths = backPath.Split('/');
-            if (paths.Length > 0 & paths.Length - 2 >= 0)
+            if (paths.Length > 0 && paths.Length - 2 >= 0)
             {
                 OpenFolder("/" + string.Join("/", paths.Skip(1).Take(paths.Length - 2)));
             }

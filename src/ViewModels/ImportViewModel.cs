@@ -221,7 +221,7 @@ namespace SongTextBook.ViewModels
         private async void OpenOneDriveAsync(MsLogedUser user)
         {
             NavigationParameters navigationParameters = new NavigationParameters();
-            navigationParameters.Add("loggeduser", user);
+            navigationParameters.Add(ImportOneDriveViewModel.paramKey, user);
 
             await NavigateAsync<ImportOneDriveView>(navigationParameters);
         }

@@ -632,7 +632,7 @@ namespace SongTextBook.ViewModels
             if (!string.IsNullOrEmpty(SongText))
             {
                 // Wraps at +11 back to 0, so the offset stays within -11..11.
-                _currentTranspose = _currentTranspose == 11 ? _currentTranspose = 0 : _currentTranspose + 1;
+                _currentTranspose = _currentTranspose == 11 ? 0 : _currentTranspose + 1;
                 // A saved song is transposed from its saved text rather than the shown text, so
                 // steps don't compound. Unsaved edits are replaced by the stored text. A new song
                 // has no saved text, so its shown text moves one step.
@@ -669,7 +669,7 @@ namespace SongTextBook.ViewModels
             if (!string.IsNullOrEmpty(SongText))
             {
                 // The mirror of TransposeUp: -11 wraps to 0.
-                _currentTranspose = _currentTranspose == -11 ? _currentTranspose = 0 : _currentTranspose - 1;
+                _currentTranspose = _currentTranspose == -11 ? 0 : _currentTranspose - 1;
                 var originalText = CurrentSong != null ? CurrentSong.SongText : SongText;
                 var step = CurrentSong != null ? _currentTranspose : -1;
                 string result = "";
