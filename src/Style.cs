@@ -13,7 +13,7 @@ namespace SongTextBook
         /// Read once when the class is first used; Android gets a uniform 5, every other platform
         /// gets an extra 5 on the left (10, 5, 5, 5).
         /// </summary>
-        static public readonly Thickness CellContentPadding = Device.RuntimePlatform == "Android" ? new Thickness(5) : new Thickness(10, 5, 5, 5);
+        static public readonly Thickness CellContentPadding = Device.RuntimePlatform == Device.Android ? new Thickness(5) : new Thickness(10, 5, 5, 5);
 
         static public readonly Color BaseBgColor = Color.FromHex("#275D7F");
         static public readonly Color AppBackgroundColor = Color.FromHex("#292e33");

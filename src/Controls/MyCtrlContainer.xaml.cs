@@ -134,7 +134,7 @@ namespace SongTextBook.Controls
                      Container.LabelCtrl.Text = (string)newValue;
                      // The font size is applied again with each new text: 10 on Android, 12 on
                      // other platforms.
-                     Container.LabelCtrl.FontSize = Device.RuntimePlatform == "Android" ? 10 : 12;
+                     Container.LabelCtrl.FontSize = Device.RuntimePlatform == Device.Android ? 10 : 12;
                  }
              });
 

@@ -27,7 +27,7 @@ namespace SongTextBook.Controls
 			{
 				sw.LabelCtrl.Text = (string) newValue;
 				// Font size changes only with non-empty text: 10 on Android, 12 elsewhere.
-				sw.LabelCtrl.FontSize = Device.RuntimePlatform == "Android" ? 10 : 12;
+				sw.LabelCtrl.FontSize = Device.RuntimePlatform == Device.Android ? 10 : 12;
 			}
 		});
 		

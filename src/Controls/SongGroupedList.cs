@@ -137,9 +137,9 @@ namespace SongTextBook.Controls {
             // all, even if every song is already selected.
             selectAll = !selectAll;
             if (selectAll) {
-                SelAllBt.Image = "selected.png";
+                SelAllBt.Image = SongTextBook.Style.SelectedImg;
             } else {
-                SelAllBt.Image = "unselected.png";
+                SelAllBt.Image = SongTextBook.Style.UnSelectedImg;
             }
 
             if (SongList != null)

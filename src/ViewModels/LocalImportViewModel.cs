@@ -243,7 +243,7 @@ namespace SongTextBook.ViewModels
                     string fileExtension = Path.GetExtension(info.Name).Replace(".", "");
                     // On Android only extensions accepted by IsAndroidAllowedFile are listed.
                     // Other platforms list every file.
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                     {
                         if (Common.IsAndroidAllowedFile(fileExtension))
                             ImportFileList.Add(info);

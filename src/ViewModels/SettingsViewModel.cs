@@ -244,7 +244,7 @@ namespace SongTextBook.ViewModels
             // runs, so the screen loads from that record.
             if (Settings.FirstLaunchValue)
             {
-                Common.AddSampleFileToFolder(Device.RuntimePlatform == "Android");
+                Common.AddSampleFileToFolder(Device.RuntimePlatform == Device.Android);
                 CurrentUserSettings ??= new UserSettings();
                 CurrentUserSettings.LanguageValue = "en";
                 CurrentUserSettings.UseHInsteadOfB = UseH;

@@ -42,7 +42,7 @@ namespace SongTextBook.ViewModels
                 }
             }
 
-            public string IsSelectedImg => IsSelected ? "selected.png" : "unselecteddisabled.png";
+            public string IsSelectedImg => IsSelected ? SongTextBook.Style.SelectedImg : SongTextBook.Style.UnSelecteddisabledImg;
         }
 
         private Song _song;
