@@ -22,8 +22,8 @@ namespace SongTextBook.Controls
         /// </summary>
         private static bool CheckMenuCollapsing(BindableObject bindable, object value)
         {
-            SelectionView tbc = (SelectionView)bindable;
-            tbc.OpenSongList(!(bool)value);
+            SelectionView view = (SelectionView)bindable;
+            view.OpenSongList(!(bool)value);
             return true;
         }
 

@@ -141,30 +141,30 @@ namespace SongTextBook.Helpers
 
 		public static List<SongTextBook.Model.Song> GetNotSelectedSongs(List<Grouping<string, SongTextBook.Model.Song>> groupedSongs)
 		{
-			var allSelectedSongs = new List<SongTextBook.Model.Song>();
+			var notSelectedSongs = new List<SongTextBook.Model.Song>();
 			if (groupedSongs != null && groupedSongs.Any())
 			{
 				groupedSongs.ForEach(group =>
 				{
-					group.Where(song => !song.IsSelected).ForEach(s => allSelectedSongs.Add(s));
+					group.Where(song => !song.IsSelected).ForEach(s => notSelectedSongs.Add(s));
 				});
 			}
 
-			return allSelectedSongs;
+			return notSelectedSongs;
 		}
 
 		public static List<SongTextBook.Model.Song> GetSongList(List<Grouping<string, SongTextBook.Model.Song>> groupedSongs)
 		{
-			var allSSongs = new List<SongTextBook.Model.Song>();
+			var allSongs = new List<SongTextBook.Model.Song>();
 			if (groupedSongs != null && groupedSongs.Any())
 			{
 				groupedSongs.ForEach(group =>
 				{
-					group.ForEach(s => allSSongs.Add(s));
+					group.ForEach(s => allSongs.Add(s));
 				});
 			}
 
-			return allSSongs;
+			return allSongs;
 		}
 
 		public static ObservableCollection<Grouping<string, Song>> GetObservableGroupedSongs(List<Song> songList)

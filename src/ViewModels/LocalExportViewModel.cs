@@ -308,9 +308,9 @@ namespace SongTextBook.ViewModels
 
             if (files != null)
             {
-                foreach (var i in files)
+                foreach (var f in files)
                 {
-                    if (i.Name.StartsWith("."))
+                    if (f.Name.StartsWith("."))
                     {
                         continue;
                     }
@@ -319,8 +319,8 @@ namespace SongTextBook.ViewModels
                     {
                         IsFolder = false,
                         IsFile = true,
-                        Name = i.Name,
-                        Path = i.Path
+                        Name = f.Name,
+                        Path = f.Path
                     };
 
                     fileList.Add(file);

@@ -184,12 +184,12 @@ namespace SongTextBook.ViewModels
                 }
                 else
                 {
-                    var aNew = new SongsSet { Name=SetName};
+                    var newSet = new SongsSet { Name=SetName};
                     foreach (var song in SetSongs)
-                        aNew.AddSong(song);
-                    await SongsSetDataStore.InsertAsync(aNew);
+                        newSet.AddSong(song);
+                    await SongsSetDataStore.InsertAsync(newSet);
                     // The set is stored now, so a further save on this page updates it.
-                    ExistedSet = aNew;
+                    ExistedSet = newSet;
                 }
 
                 return true;

@@ -78,13 +78,11 @@ namespace SongTextBook.Views
         }
         private void ListOfGrouppedSongsOnItemSelected(object sender, SelectedItemChangedEventArgs changedEvent)
         {
-            SelectionView selectionView =  this.FindByName<SelectionView>("SelectionViewCtrl");
-
             // All navigation buttons are cleared first, so only those matching the new song stay
             // selected; a null selection leaves none selected.
-            selectionView.DeselectAllNaviBt();
+            SelectionViewCtrl.DeselectAllNaviBt();
 
-            var buttons = selectionView.GetAllNaviButtons();
+            var buttons = SelectionViewCtrl.GetAllNaviButtons();
             
             if(buttons.Count > 0)
             {
